@@ -4,7 +4,6 @@
  * ordered pillar sequence, a day-stem shortcut and an annual base year that can be set with an
  * initializer.
  */
-using FortuneKit.Application.Saju;
 
 namespace ShichuSuimeiPro.Core.Domain;
 

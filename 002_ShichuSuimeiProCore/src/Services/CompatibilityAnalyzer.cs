@@ -6,7 +6,6 @@
  * the result in sentences.
  */
 using ShichuSuimeiPro.Core.Domain;
-using ShichuSuimeiPro.Core.Engines;
 
 namespace ShichuSuimeiPro.Core.Services;
 

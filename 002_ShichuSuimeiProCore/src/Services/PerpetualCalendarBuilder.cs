@@ -6,7 +6,6 @@
  * flags any term that begins on that date. When a chart is passed, the day is also marked if its
  * branch is one of that chart's void branches.
  */
-using FortuneKit.Application;
 using ShichuSuimeiPro.Core.Domain;
 
 namespace ShichuSuimeiPro.Core.Services;

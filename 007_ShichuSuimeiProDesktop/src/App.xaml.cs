@@ -829,11 +829,11 @@ public partial class App : System.Windows.Application
             directory,
             kind,
             profile,
-            chartPlateSvgs: svgs,
+            chartSvgs: svgs,
             isTrial: isTrial,
-            calendarSvg: calendarSvg,
-            calendarMonthLabel: calendarMonthLabel,
-            oldCalendarDateText: oldCalendarDateText,
+            dayCalendarSvg: calendarSvg,
+            dayCalendarTitle: calendarMonthLabel,
+            oldCalendarLabel: oldCalendarDateText,
             designThemeId: string.IsNullOrWhiteSpace(designThemeId) ? null : designThemeId.Trim())).GetAwaiter().GetResult();
 
         var fileName = kind switch

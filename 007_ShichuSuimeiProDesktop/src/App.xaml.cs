@@ -71,10 +71,10 @@ public partial class App : System.Windows.Application
         if (e.Args.Contains("--license-issue"))
         {
             LicenseCli.IssueToken(
-                keyFile: TryGetArgValue(e.Args, "--key"),
-                requestTextOrFile: TryGetArgValue(e.Args, "--request"),
+                privateKeyPath: TryGetArgValue(e.Args, "--key"),
+                requestCode: TryGetArgValue(e.Args, "--request"),
                 reason: TryGetArgValue(e.Args, "--reason") ?? "purchase",
-                outputPath: TryGetArgValue(e.Args, "--out"));
+                outPath: TryGetArgValue(e.Args, "--out"));
             Shutdown(0);
             return;
         }
@@ -85,9 +85,9 @@ public partial class App : System.Windows.Application
             var batchCount = int.TryParse(TryGetArgValue(e.Args, "--count"), out var parsedBatchCount)
                 ? parsedBatchCount : 100;
             LicenseCli.GenerateBatch(
-                keyFile: TryGetArgValue(e.Args, "--key"),
+                privateKeyPath: TryGetArgValue(e.Args, "--key"),
                 count: batchCount,
-                outputDirectory: TryGetArgValue(e.Args, "--out"),
+                outPath: TryGetArgValue(e.Args, "--out"),
                 prefix: TryGetArgValue(e.Args, "--prefix") ?? "SSP");
             Shutdown(0);
             return;

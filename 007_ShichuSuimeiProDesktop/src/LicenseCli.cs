@@ -31,7 +31,7 @@ internal static class LicenseCli
         Log(publicPem);
     }
 
-    public static void IssueToken(string privateKeyPath, string requestCode, string reason, string? outPath)
+    public static void IssueToken(string? privateKeyPath, string? requestCode, string reason, string? outPath)
     {
         // Bad arguments are logged and the method returns without throwing; only an unreadable key
         // file or request code throws further down.
@@ -74,7 +74,7 @@ internal static class LicenseCli
     /// <summary>
     /// MachineHash固定なしの「汎用」ライセンスキーを大量に一括発行する（PCを問わず有効）。
     /// </summary>
-    public static void GenerateBatch(string privateKeyPath, int count, string? outPath, string prefix)
+    public static void GenerateBatch(string? privateKeyPath, int count, string? outPath, string prefix)
     {
         if (string.IsNullOrWhiteSpace(privateKeyPath) || !File.Exists(privateKeyPath))
         {

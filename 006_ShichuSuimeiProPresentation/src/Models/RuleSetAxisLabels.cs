@@ -19,70 +19,70 @@ public static class RuleSetAxisLabels
     [
         (YearBoundaryMode.Risshun, "立春で切替（標準）"),
         (YearBoundaryMode.WinterSolstice, "冬至で切替（研究比較・近似）"),
-        (YearBoundaryMode.CalendarYearStart, "暦年1月1日で切替"),
+        (YearBoundaryMode.CalendarYear, "暦年1月1日で切替"),
     ];
 
     public static readonly (DayBoundaryMode Value, string Label)[] DayBoundary =
     [
         (DayBoundaryMode.Midnight, "0時で日替わり（標準）"),
-        (DayBoundaryMode.Zi23to01, "23時以降は翌日の日柱"),
-        (DayBoundaryMode.YeTzu, "夜子時（日柱当日・時柱のみ翌日干）"),
+        (DayBoundaryMode.LateZiNextDay, "23時以降は翌日の日柱"),
+        (DayBoundaryMode.ZiSplit, "夜子時（日柱当日・時柱のみ翌日干）"),
     ];
 
     public static readonly (TimeAdjustmentMode Value, string Label)[] TimeAdjustment =
     [
         (TimeAdjustmentMode.None, "補正なし・JST（標準）"),
         (TimeAdjustmentMode.LongitudeOnly, "経度補正のみ"),
-        (TimeAdjustmentMode.TrueSolar, "真太陽時（経度＋均時差）"),
+        (TimeAdjustmentMode.TrueSolarTime, "真太陽時（経度＋均時差）"),
     ];
 
     public static readonly (HiddenStemMode Value, string Label)[] HiddenStem =
     [
-        (HiddenStemMode.YuehLing, "月律分野（余気・中気・本気／標準）"),
-        (HiddenStemMode.PrincipalOnly, "本気のみ"),
+        (HiddenStemMode.MonthlySegments, "月律分野（余気・中気・本気／標準）"),
+        (HiddenStemMode.MainOnly, "本気のみ"),
     ];
 
     public static readonly (TenGodLabelMode Value, string Label)[] TenGodLabels =
     [
         (TenGodLabelMode.Standard, "偏官・印綬（標準表記）"),
-        (TenGodLabelMode.Classical, "七殺・正印（古典表記）"),
+        (TenGodLabelMode.Classic, "七殺・正印（古典表記）"),
     ];
 
     public static readonly (LuckDirectionMode Value, string Label)[] LuckDirection =
     [
-        (LuckDirectionMode.YearStem, "年干の陰陽×性別（標準）"),
-        (LuckDirectionMode.DayStem, "日干の陰陽×性別"),
+        (LuckDirectionMode.GenderYearStem, "年干の陰陽×性別（標準）"),
+        (LuckDirectionMode.GenderDayStem, "日干の陰陽×性別"),
     ];
 
     public static readonly (LuckStartMode Value, string Label)[] LuckStart =
     [
-        (LuckStartMode.ThreeDayYear, "3日＝1年・端数あり（標準）"),
-        (LuckStartMode.WholeYear, "整数年に丸める"),
+        (LuckStartMode.ThreeDaysOneYear, "3日＝1年・端数あり（標準）"),
+        (LuckStartMode.RoundToYear, "整数年に丸める"),
     ];
 
     public static readonly (StrengthMode Value, string Label)[] Strength =
     [
         (StrengthMode.Comprehensive, "総合（得令・得地・得勢／標準）"),
-        (StrengthMode.MonthCommandOnly, "月令重視"),
+        (StrengthMode.MonthFocused, "月令重視"),
     ];
 
     public static readonly (StructureMode Value, string Label)[] Structure =
     [
-        (StructureMode.VisibleStemFirst, "透干優先（標準）"),
-        (StructureMode.HiddenStemFirst, "本気優先"),
+        (StructureMode.TransparencyFirst, "透干優先（標準）"),
+        (StructureMode.PrincipalFirst, "本気優先"),
     ];
 
     public static readonly (ShinsatsuMode Value, string Label)[] Shinsatsu =
     [
-        (ShinsatsuMode.Off, "使わない"),
-        (ShinsatsuMode.Major, "主要のみ（標準）"),
+        (ShinsatsuMode.None, "使わない"),
+        (ShinsatsuMode.Standard, "主要のみ（標準）"),
         (ShinsatsuMode.Extended, "拡張（参考星を含む）"),
     ];
 
     public static readonly (VoidDisplayMode Value, string Label)[] VoidDisplay =
     [
-        (VoidDisplayMode.Standard, "空亡（標準）"),
-        (VoidDisplayMode.Tendonsatsu, "天中殺"),
+        (VoidDisplayMode.Kuubou, "空亡（標準）"),
+        (VoidDisplayMode.Tenchusatsu, "天中殺"),
     ];
 
     /// <summary>
@@ -94,7 +94,7 @@ public static class RuleSetAxisLabels
 
     /// <summary>
     /// If no entry matches, FirstOrDefault yields a default tuple whose Label is null, so the first
-    /// label is used. For example, LabelOf(DayBoundary, DayBoundaryMode.YeTzu) returns the third
+    /// label is used. For example, LabelOf(DayBoundary, DayBoundaryMode.ZiSplit) returns the third
     /// label, and an unlisted value returns the first.
     /// </summary>
     public static string LabelOf<T>((T Value, string Label)[] axis, T value) =>

@@ -3,8 +3,6 @@
  * true every screen passes and the set is not even consulted; otherwise only screens outside
  * PremiumOnlyScreens pass.
  */
-using FortuneKit.Presentation.Navigation;
-
 namespace ShichuSuimeiPro.Presentation.Navigation;
 
 /// <summary>Premium 機能画面は Premium エディション以外では開けない。</summary>

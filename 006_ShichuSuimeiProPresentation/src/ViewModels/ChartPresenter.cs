@@ -323,7 +323,7 @@ public sealed class ChartPresenter
             $"{l.StartAge}-{l.EndAge}歳", $"{l.StartYear}年〜",
             l.Pillar.Kanji, l.StemTenGod, l.TwelveStage, l.Note,
             IsCurrent: currentAge >= l.StartAge && currentAge <= l.EndAge,
-            Strength: StageScore(l.TwelveStage))).ToArray();
+            Score: StageScore(l.TwelveStage))).ToArray();
     }
 
     /// <summary>
@@ -334,7 +334,7 @@ public sealed class ChartPresenter
         => c.AnnualFortunes.Select(a => new AnnualRow(
             $"{a.Year}年", $"{a.Age}歳", a.Pillar.Kanji, a.StemTenGod, a.TwelveStage, a.Note,
             IsCurrent: a.Year == c.AnnualBaseYear,
-            Strength: StageScore(a.TwelveStage))).ToArray();
+            Score: StageScore(a.TwelveStage))).ToArray();
 
     /// <summary>十二運から強弱バーの長さ（0-100の相対値）を得る。</summary>
     public static int StageScore(string stage) => stage switch
@@ -400,35 +400,35 @@ public sealed class ChartPresenter
         var year = new LabelValueRow("年柱切替", p.YearBoundary switch
         {
             YearBoundaryMode.WinterSolstice => "冬至切替（近似）",
-            YearBoundaryMode.JanuaryFirst => "1月1日切替",
+            YearBoundaryMode.CalendarYear => "1月1日切替",
             _ => "立春切替",
         });
         var day = new LabelValueRow("日柱切替", p.DayBoundary switch
         {
-            DayBoundaryMode.Hour23Start => "23時日替わり",
-            DayBoundaryMode.NightStart => "夜子時区分",
+            DayBoundaryMode.LateZiNextDay => "23時日替わり",
+            DayBoundaryMode.ZiSplit => "夜子時区分",
             _ => "0時日替わり",
         });
         var tm = new LabelValueRow("時刻補正", p.TimeAdjustment switch
         {
-            TimeAdjustmentMode.Longitude => "経度補正",
-            TimeAdjustmentMode.TrueSolar => "真太陽時",
+            TimeAdjustmentMode.LongitudeOnly => "経度補正",
+            TimeAdjustmentMode.TrueSolarTime => "真太陽時",
             _ => "JSTのまま",
         });
         // Two-way settings use a single comparison, so any value other than the named one shows
         // the alternative label.
-        var hd = new LabelValueRow("蔵干方式", p.HiddenStem == HiddenStemMode.HonkiOnly ? "本気のみ" : "月律分野");
-        var tg = new LabelValueRow("通変星表記", p.TenGodLabels == TenGodLabelMode.Common ? "七殺・正印" : "偏官・印綬");
+        var hd = new LabelValueRow("蔵干方式", p.HiddenStem == HiddenStemMode.MainOnly ? "本気のみ" : "月律分野");
+        var tg = new LabelValueRow("通変星表記", p.TenGodLabels == TenGodLabelMode.Classic ? "七殺・正印" : "偏官・印綬");
         var ss = new LabelValueRow("神殺", p.Shinsatsu switch
         {
-            ShinsatsuMode.Off => "不使用",
+            ShinsatsuMode.None => "不使用",
             ShinsatsuMode.Extended => "拡張セット",
             _ => "標準セット",
         });
-        var lk = new LabelValueRow("大運順逆", p.LuckDirection == LuckDirectionMode.DayStemOppositeGender ? "日干陰陽×性別" : "年干陰陽×性別");
-        var ls = new LabelValueRow("起運計算", p.LuckStart == LuckStartMode.RoundedYearsMonths ? "整数年へ丸め" : "3日=1年（端数あり）");
-        var st = new LabelValueRow("格局", p.Structure == StructureMode.BranchFirst ? "月支本気優先" : "透干優先");
-        var vd = new LabelValueRow("空亡表記", p.VoidDisplay == VoidDisplayMode.TenchuSatsu ? "天中殺" : "空亡");
+        var lk = new LabelValueRow("大運順逆", p.LuckDirection == LuckDirectionMode.GenderDayStem ? "日干陰陽×性別" : "年干陰陽×性別");
+        var ls = new LabelValueRow("起運計算", p.LuckStart == LuckStartMode.RoundToYear ? "整数年へ丸め" : "3日=1年（端数あり）");
+        var st = new LabelValueRow("格局", p.Structure == StructureMode.PrincipalFirst ? "月支本気優先" : "透干優先");
+        var vd = new LabelValueRow("空亡表記", p.VoidDisplay == VoidDisplayMode.Tenchusatsu ? "天中殺" : "空亡");
         return new[] { year, day, tm, hd, tg, ss, lk, ls, st, vd };
     }
 

@@ -270,8 +270,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     {
         // 表示ラベル→CalculationProfile に復元して保存する。
         var profile = new CalculationProfile(
-            ProfileId: "USER_DEFINED",
-            Name: "ユーザー定義",
+            RuleSetId: "USER_DEFINED",
+            DisplayName: "ユーザー定義",
             YearBoundary: RuleSetAxisLabels.Parse(RuleSetAxisLabels.YearBoundary, UserYearBoundary),
             DayBoundary: RuleSetAxisLabels.Parse(RuleSetAxisLabels.DayBoundary, UserDayBoundary),
             TimeAdjustment: RuleSetAxisLabels.Parse(RuleSetAxisLabels.TimeAdjustment, UserTimeAdjustment),

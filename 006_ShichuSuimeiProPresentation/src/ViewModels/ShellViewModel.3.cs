@@ -12,7 +12,6 @@ using System.IO;
 using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Customers;
 using FortuneKit.Application.Operations;
-using FortuneKit.Core;
 using FortuneKit.Domain;
 using FortuneKit.Presentation.ViewModels;
 using ShichuSuimeiPro.Application.Readings;

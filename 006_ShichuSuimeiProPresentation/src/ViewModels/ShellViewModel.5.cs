@@ -465,21 +465,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
     }
 
-    /// <summary>
-    /// This flag is checked by the text export before it writes anything.
-    /// </summary>
-    [ObservableProperty]
-    private bool _isChartStale;
-
-    [ObservableProperty]
-    private string _chartStaleMessage = "";
-
-    [ObservableProperty]
-    private AppScreen _selectedScreen;
-
-    [ObservableProperty]
-    private CustomerListItem? _selectedCustomer;
-
     public ObservableCollection<PerpetualCalendarDayRow> CalendarDays { get; } = [];
 
     [RelayCommand]

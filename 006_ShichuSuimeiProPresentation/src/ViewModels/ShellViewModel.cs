@@ -22,7 +22,6 @@ using ShichuSuimeiPro.Application.RuleSets;
 using ShichuSuimeiPro.Application.Readings;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
-using ShichuSuimeiPro.Presentation.Converters;
 using ShichuSuimeiPro.Presentation.Models;
 using ShichuSuimeiPro.Presentation.Navigation;
 
@@ -106,17 +105,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     private const string TrialFeatureBlockedMessage =
         "体験版ではこの機能はご利用いただけません。PDF鑑定書・相性鑑定は製品版の機能です（設定→ライセンスで認証できます）。";
 
-    /// <summary>
-    /// The NavigateTo* overrides at the end of the class set this to choose the visible screen.
-    /// </summary>
-    [ObservableProperty] private AppScreen _selectedScreen;
-    [ObservableProperty] private CustomerListItem? _selectedCustomer;
     [ObservableProperty] private CustomerListItem? _selectedCompatibilityCustomerB;
-    /// <summary>
-    /// Starts as "STANDARD_JP", the only rule set the trial allows. ApplyTrialRestrictions replaces
-    /// it with the first available id whenever it falls outside the allowed list.
-    /// </summary>
-    [ObservableProperty] private string _selectedRuleSetId = "STANDARD_JP";
     [ObservableProperty] private string _intakeDisplayName = "";
     /// <summary>
     /// Free text that TryParseDate interprets. In the trial edition, ApplyTrialRestrictions
@@ -146,42 +135,29 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty] private string _newAppointmentTheme = "";
     [ObservableProperty] private string _auspiciousMonthText = "";
     /// <summary>
-    /// Starts with a placeholder chart built from fixed inputs (2000-01-01 00:00, "STANDARD_JP",
-    /// the current UTC time), so bindings have a Presenter object before any chart is computed.
+    /// Null until a chart is computed; RefreshPresenter rebuilds it from LastChart.
     /// </summary>
     [ObservableProperty]
-    private ChartPresenter _presenter = new(
-        new ChartResult(
-            new ChartCalculationInputs(
-                new CivilBirthDateTime(new DateOnly(2000, 1, 1), new TimeOnly(0, 0)),
-                null,
-                "EDO_OSAKA_19",
-                TimeAlgorithm.MEAN,
-                "STANDARD_JP",
-                DateTimeOffset.UtcNow,
-                [],
-                null,
-                null),
-            null!));
+    private ChartPresenter? _presenter;
 
     [ObservableProperty]
     private NavItem? _selectedNavItem;
 
     /// <summary>
-    /// The user rule-set options are kept as Japanese display strings produced by Mappers. The
-    /// defaults are the mapped text of the enum values passed here.
+    /// The user rule-set options are kept as Japanese display strings from RuleSetAxisLabels. The
+    /// defaults are the labels of the standard profile; LoadUserRuleSet replaces them.
     /// </summary>
-    [ObservableProperty] private string _userYearBoundary = Mappers.YearBoundaryModeToJapanese(YearBoundaryMode.SHIKU_RISSHU);
-    [ObservableProperty] private string _userDayBoundary = Mappers.DayBoundaryModeToJapanese(DayBoundaryMode.TEN);
-    [ObservableProperty] private string _userTimeAdjustment = Mappers.TimeAdjustmentToJapanese(TimeAdjustment.MEAN);
-    [ObservableProperty] private string _userHiddenStem = Mappers.HiddenStemMethodToJapanese(HiddenStemMethod.PRUDENT);
-    [ObservableProperty] private string _userTenGodLabel = Mappers.BranchForTraditionToJapanese(BranchTenGodTradition.ISHIDA_TYPE);
-    [ObservableProperty] private string _userLuckDirection = Mappers.LuckDirectionToJapanese(LuckCycleMode.GENDER_YANG);
-    [ObservableProperty] private string _userLuckStart = Mappers.LuckStartToJapanese(LuckStartMode.THREE_DAYS_APPROX);
-    [ObservableProperty] private string _userStrength = Mappers.StrengthEvaluationToJapanese(StrengthEvaluationMode.DEPT);
-    [ObservableProperty] private string _userStructure = Mappers.StructureMethodToJapanese(StructureMethod.HIDDEN_WEIGHTED);
-    [ObservableProperty] private string _userShinsatsu = Mappers.ShinsatsuModeToJapanese(ShinsatsuMode.ENABLED);
-    [ObservableProperty] private string _userVoidDisplay = Mappers.VoidDisplayToJapanese(VoidDisplayMode.ENABLED);
+    [ObservableProperty] private string _userYearBoundary = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.YearBoundary, CalculationProfile.Standard.YearBoundary);
+    [ObservableProperty] private string _userDayBoundary = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.DayBoundary, CalculationProfile.Standard.DayBoundary);
+    [ObservableProperty] private string _userTimeAdjustment = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.TimeAdjustment, CalculationProfile.Standard.TimeAdjustment);
+    [ObservableProperty] private string _userHiddenStem = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.HiddenStem, CalculationProfile.Standard.HiddenStem);
+    [ObservableProperty] private string _userTenGodLabel = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.TenGodLabels, CalculationProfile.Standard.TenGodLabels);
+    [ObservableProperty] private string _userLuckDirection = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.LuckDirection, CalculationProfile.Standard.LuckDirection);
+    [ObservableProperty] private string _userLuckStart = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.LuckStart, CalculationProfile.Standard.LuckStart);
+    [ObservableProperty] private string _userStrength = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Strength, CalculationProfile.Standard.Strength);
+    [ObservableProperty] private string _userStructure = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Structure, CalculationProfile.Standard.Structure);
+    [ObservableProperty] private string _userShinsatsu = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.Shinsatsu, CalculationProfile.Standard.Shinsatsu);
+    [ObservableProperty] private string _userVoidDisplay = RuleSetAxisLabels.LabelOf(RuleSetAxisLabels.VoidDisplay, CalculationProfile.Standard.VoidDisplay);
     /// <summary>
     /// Status label for the user's rule set, starting as the standard-settings text.
     /// </summary>
@@ -222,13 +198,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>
     /// Text state for the date judgement, long-term, batch CSV and reading-history features.
     /// </summary>
-    [ObservableProperty] private string? _dateJudgeText;
-    [ObservableProperty] private string? _dateJudgeMark;
-    [ObservableProperty] private string? _dateJudgeResult;
     [ObservableProperty] private string? _longTermYears;
     [ObservableProperty] private string? _longTermStatus;
-    [ObservableProperty] private string? _batchCsvPath;
-    [ObservableProperty] private string? _batchStatus;
     [ObservableProperty] private string? _readingHistoryStatus;
 
     private string? _readingSubjectKey;
@@ -241,8 +212,6 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty] private string? _icsFromDateText;
     [ObservableProperty] private string? _icsDaysText;
     [ObservableProperty] private string? _icsExportStatus;
-    [ObservableProperty] private string? _calendarYearText;
-    [ObservableProperty] private string? _calendarMonthText;
     [ObservableProperty] private string? _calendarStatus;
 
     /// <summary>鑑定書スタジオ ViewModel。</summary>

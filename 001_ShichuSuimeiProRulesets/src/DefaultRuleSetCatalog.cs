@@ -75,10 +75,10 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
 
     /// <summary>
     /// Declaration order is the order GetAll returns, and each descriptor repeats its id and name
-    /// inside its profile. Compared with STANDARD_JP, TAISAN_KEI uses MainHiddenStem structure and
-    /// Extended shinsatsu; TOHA_KEI uses LateNightRetainsDay and ShichiSatsuKanin labels;
-    /// SHIHEI_CLASSIC uses ShichiSatsuKanin and Extended; JISSHO_KEI uses ApparentSolarEot,
-    /// MainStemOnly and no shinsatsu; TOJI_RESEARCH switches the year at WinterSolstice.
+    /// inside its profile. Compared with STANDARD_JP, TAISAN_KEI uses PrincipalFirst structure and
+    /// Extended shinsatsu; TOHA_KEI uses ZiSplit and Classic labels;
+    /// SHIHEI_CLASSIC uses Classic and Extended; JISSHO_KEI uses TrueSolarTime,
+    /// MainOnly and no shinsatsu; TOJI_RESEARCH switches the year at WinterSolstice.
     /// USER_DEFINED is the only editable entry.
     /// </summary>
     private static readonly RuleSetDescriptor[] RuleSets =
@@ -92,17 +92,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "STANDARD_JP",
                 DisplayName: "標準（日本通俗式）",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.KanoteiClassical,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.StandardSubset,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Standard,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.Standard,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -114,17 +114,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "TAISAN_KEI",
                 DisplayName: "泰山流系",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.KanoteiClassical,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MainHiddenStem,
-                ShinsatsuMode: ShinsatsuMode.Extended,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Standard,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.PrincipalFirst,
+                Shinsatsu: ShinsatsuMode.Extended,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -136,17 +136,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "TOHA_KEI",
                 DisplayName: "透派系",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.LateNightRetainsDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.ShichiSatsuKanin,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.StandardSubset,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.ZiSplit,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Classic,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.Standard,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -158,17 +158,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "SHIHEI_CLASSIC",
                 DisplayName: "子平古典系",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.ShichiSatsuKanin,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.Extended,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Classic,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.Extended,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -180,17 +180,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "JISSHO_KEI",
                 DisplayName: "現代実証系",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.ApparentSolarEot,
-                HiddenStemMode: HiddenStemMode.MainStemOnly,
-                TenGodLabelMode: TenGodLabelMode.KanoteiClassical,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.Off,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.TrueSolarTime,
+                HiddenStem: HiddenStemMode.MainOnly,
+                TenGodLabels: TenGodLabelMode.Standard,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.None,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -202,17 +202,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "TOJI_RESEARCH",
                 DisplayName: "冬至基準研究系",
-                YearBoundaryMode: YearBoundaryMode.WinterSolstice,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.KanoteiClassical,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.StandardSubset,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.WinterSolstice,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Standard,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.Standard,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         ),
         new(
@@ -224,17 +224,17 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
             Profile: new CalculationProfile(
                 RuleSetId: "USER_DEFINED",
                 DisplayName: "ユーザー定義",
-                YearBoundaryMode: YearBoundaryMode.SolarTermRisshun,
-                DayBoundaryMode: DayBoundaryMode.MidnightCalendarDay,
-                TimeAdjustmentMode: TimeAdjustmentMode.StandardMeridian,
-                HiddenStemMode: HiddenStemMode.MonthBranchSeasonal,
-                TenGodLabelMode: TenGodLabelMode.KanoteiClassical,
-                LuckDirectionMode: LuckDirectionMode.YearStemYinYang,
-                LuckStartMode: LuckStartMode.CalendarApprox30Day,
-                StrengthMode: StrengthMode.Preview,
-                StructureMode: StructureMode.MonthBranchPrimary,
-                ShinsatsuMode: ShinsatsuMode.StandardSubset,
-                VoidDisplayMode: VoidDisplayMode.On
+                YearBoundary: YearBoundaryMode.Risshun,
+                DayBoundary: DayBoundaryMode.Midnight,
+                TimeAdjustment: TimeAdjustmentMode.None,
+                HiddenStem: HiddenStemMode.MonthlySegments,
+                TenGodLabels: TenGodLabelMode.Standard,
+                LuckDirection: LuckDirectionMode.GenderYearStem,
+                LuckStart: LuckStartMode.ThreeDaysOneYear,
+                Strength: StrengthMode.Comprehensive,
+                Structure: StructureMode.TransparencyFirst,
+                Shinsatsu: ShinsatsuMode.Standard,
+                VoidDisplay: VoidDisplayMode.Kuubou
             )
         )
     ];

@@ -1,6 +1,6 @@
 /*
  * 寒暖燥湿 (the chart's climate, 調候): every branch carries fixed warm/cold/dry/wet points by its
- * season (the month branch counts double), and fire and water in the element scores add warmth and
+ * season (the month branch, the season itself, counts three times), and fire and water in the element scores add warmth and
  * dryness or cold and wetness. A side is a bias once it leads the other by Threshold points; a cold
  * or wet bias needs 火, a warm or dry one needs 水, and no bias gives なし. PeriodQuality rates a
  * luck-cycle or month branch by whether its own points ease or deepen that bias.
@@ -12,7 +12,7 @@ namespace ShichuSuimeiPro.Core.Services;
 /// <summary>寒暖燥湿（調候）のバランスと、巡る支の適否。</summary>
 public static class ClimateAnalyzer
 {
-    private const double Threshold = 2.0;
+    private const double Threshold = 3.0;
 
     /// <summary>支ごとの（暖, 寒, 燥, 湿）。冬は寒湿、夏は暖燥、辰丑は湿土、未戌は燥土。</summary>
     private static readonly Dictionary<string, (double Warm, double Cold, double Dry, double Wet)> BranchClimate =
@@ -27,8 +27,8 @@ public static class ClimateAnalyzer
     public static ClimateBalance Build(string monthBranch, string[] allPillarBranches, IReadOnlyDictionary<string, double> elementScores)
     {
         double warm = 0, cold = 0, dry = 0, wet = 0;
-        // The month branch appears among all branches too, so adding it once more doubles it.
-        foreach (var branch in allPillarBranches.Append(monthBranch))
+        // The month branch appears among all branches too, so adding it twice more triples it.
+        foreach (var branch in allPillarBranches.Append(monthBranch).Append(monthBranch))
         {
             var c = BranchClimate[branch];
             warm += c.Warm; cold += c.Cold; dry += c.Dry; wet += c.Wet;

@@ -95,8 +95,10 @@ public sealed class CsvSolarTermProvider : ISolarTermProvider
     {
         var daisetsu = _terms.FirstOrDefault(t => t.Year == year && t.TermName == "大雪")
             ?? throw new InvalidOperationException($"大雪 is missing for {year}.");
-        var shokan = _terms.FirstOrDefault(t => t.Year == year + 1 && t.TermName == "小寒")
-            ?? throw new InvalidOperationException($"小寒 is missing for {year + 1}.");
+        // The first 小寒 after that 大雪, whichever year the source files it under (the fallback
+        // uses the solar year, the CSV the calendar year).
+        var shokan = _terms.FirstOrDefault(t => t.StartJst > daisetsu.StartJst && t.TermName == "小寒")
+            ?? throw new InvalidOperationException($"小寒 after 大雪 {year} is missing.");
         // Halving the tick difference means a 30-day gap puts the result 15 days after 大雪.
         return daisetsu.StartJst + TimeSpan.FromTicks((shokan.StartJst - daisetsu.StartJst).Ticks / 2);
     }

@@ -1,5 +1,5 @@
 /*
- * Takes the chart's structure (格局). Extreme strength with almost no opposing force gives a 従格
+ * Takes the chart's structure (格局). Extreme strength with no opposing force gives a 従格
  * candidate (外格), which YojinAnalyzer turns into a forced 用神. Otherwise the ordinary structure
  * (内格) comes from the month branch: 建禄・月刃・月劫 when the month holds the day stem's own
  * element, else the ten-god of the chosen month hidden stem, picked by transparency
@@ -25,19 +25,19 @@ public static class StructureAnalyzer
     {
         int Count(string group) => tenGodGroupCounts.GetValueOrDefault(group);
 
-        // 従格の候補: 極身強で官殺が無い、または極身弱で比劫・印がほぼ無い命式。
-        if (strength.Label == "極身強" && Count("官殺") == 0)
+        // 従格の候補: 極身強で官殺・財が無い、または極身弱で比劫・印が無い命式。
+        if (strength.Label == "極身強" && Count("官殺") == 0 && Count("財") == 0)
         {
             return Count("印") > Count("比劫")
-                ? new StructureAssessment("従強格（候補）", "外格", $"極身強で官殺が無く、印星{Count("印")}が比劫{Count("比劫")}を上回る")
-                : new StructureAssessment("従旺格（候補）", "外格", $"極身強で官殺が無く、比劫{Count("比劫")}が勢いの中心");
+                ? new StructureAssessment("従強格（候補）", "外格", $"極身強で官殺・財が無く、印星{Count("印")}が比劫{Count("比劫")}を上回る")
+                : new StructureAssessment("従旺格（候補）", "外格", $"極身強で官殺・財が無く、比劫{Count("比劫")}が勢いの中心");
         }
-        if (strength.Label == "極身弱" && Count("比劫") + Count("印") <= 1)
+        if (strength.Label == "極身弱" && Count("比劫") + Count("印") == 0)
         {
             // The strongest of the three draining groups decides; ties keep the order 財, 官殺, 食傷.
             var (group, name) = new[] { ("財", "従財格（候補）"), ("官殺", "従殺格（候補）"), ("食傷", "従児格（候補）") }
                 .OrderByDescending(g => Count(g.Item1)).First();
-            return new StructureAssessment(name, "外格", $"極身弱で日干を助ける比劫・印がほぼ無く、{group}{Count(group)}が命式を支配");
+            return new StructureAssessment(name, "外格", $"極身弱で日干を助ける比劫・印が無く、{group}{Count(group)}が命式を支配");
         }
 
         // 月支が日干と同じ五行の特例（建禄・月刃・月劫）。

@@ -13,6 +13,7 @@ using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Customers;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Practice;
+using FortuneKit.Application.Startup;
 using FortuneKit.Licensing;
 using FortuneKit.Presentation.Services;
 using FortuneKit.Presentation.ViewModels;
@@ -213,6 +214,160 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty] private string? _icsDaysText;
     [ObservableProperty] private string? _icsExportStatus;
     [ObservableProperty] private string? _calendarStatus;
+
+    /// <summary>
+    /// Takes the services App.ConfigureServices registers. The sub-view-models and lists are built
+    /// before anything is loaded, because loading sets properties whose change hooks reach them.
+    /// The first loads (user rule set, customers, practice) run here, then the edition and trial
+    /// restrictions, and last the startup screen.
+    /// </summary>
+    public ShellViewModel(
+        GetUserRuleSetUseCase getUserRuleSet,
+        SaveUserRuleSetUseCase saveUserRuleSet,
+        GetRuleSetsUseCase getRuleSets,
+        InitializeCustomerStoreUseCase initializeCustomerStore,
+        SearchCustomersUseCase searchCustomers,
+        CreateCustomerUseCase createCustomer,
+        CreateReadingSessionUseCase createReadingSession,
+        ExecuteReadingUseCase executeReading,
+        ExportPdfReportUseCase exportPdf,
+        IReadingReportPreviewer previewer,
+        DeleteCustomerUseCase deleteCustomer,
+        IConfirmationDialog confirmationDialog,
+        PolishReadingTextUseCase polishText,
+        InitializePracticeStoreUseCase initializePractice,
+        CreateAppointmentUseCase createAppointment,
+        ListAppointmentsUseCase listAppointments,
+        GetRevenueSummaryUseCase getRevenue,
+        GetMonthlyRevenueUseCase getMonthlyRevenue,
+        IShichuCalculationEngine engine,
+        ListReadingSessionsUseCase listReadingSessions,
+        BatchReadingUseCase batchReading,
+        ICompatibilityReadingTextGenerator compatibilityTextGenerator,
+        ISolarTermProvider solarTerms,
+        ITextReportExporter textReportExporter,
+        IIcsExporter icsExporter,
+        IReportLayoutStore reportLayoutStore,
+        ICockpitNoteStore cockpitNoteStore,
+        IMailTemplateStore mailTemplateStore,
+        IMailReadingPdfExporter mailReadingPdfExporter,
+        IPractitionerProfileStore profileStore,
+        GetLicenseStatusUseCase getLicenseStatus,
+        ActivateLicenseUseCase activateLicense,
+        CreateManualActivationRequestUseCase createActivationRequest,
+        RunFirstDiagnosticsUseCase runFirstDiagnostics,
+        GetStartupRouteUseCase getStartupRoute,
+        IAppStateStore appState,
+        AskAiAssistantUseCase askAi,
+        GenerateSocialPostUseCase generateSocialPost,
+        CreateBackupUseCase createBackup,
+        RestoreBackupUseCase restoreBackup,
+        ISaveLocationPicker saveLocationPicker)
+        : base(getLicenseStatus, activateLicense, createActivationRequest, runFirstDiagnostics, getStartupRoute, appState,
+            askAi, generateSocialPost, createBackup, restoreBackup, profileStore, saveLocationPicker, [])
+    {
+        _getUserRuleSet = getUserRuleSet;
+        _saveUserRuleSet = saveUserRuleSet;
+        _getRuleSets = getRuleSets;
+        _initializeCustomerStore = initializeCustomerStore;
+        _searchCustomers = searchCustomers;
+        _createCustomer = createCustomer;
+        _createReadingSession = createReadingSession;
+        _executeReading = executeReading;
+        _exportPdf = exportPdf;
+        _previewer = previewer;
+        _deleteCustomer = deleteCustomer;
+        _confirmationDialog = confirmationDialog;
+        _polishText = polishText;
+        _initializePractice = initializePractice;
+        _createAppointment = createAppointment;
+        _listAppointments = listAppointments;
+        _getRevenue = getRevenue;
+        _getMonthlyRevenue = getMonthlyRevenue;
+        _engine = engine;
+        _listReadingSessions = listReadingSessions;
+        _batchReading = batchReading;
+        _compatibilityTextGenerator = compatibilityTextGenerator;
+        _solarTerms = solarTerms;
+        _textReportExporter = textReportExporter;
+        _icsExporter = icsExporter;
+
+        ReportStudio = new ReportStudioViewModel(reportLayoutStore);
+        LiveCockpit = new LiveCockpitViewModel(engine, cockpitNoteStore, confirmationDialog);
+        MailReadingPack = new MailReadingPackViewModel(executeReading, mailTemplateStore, mailReadingPdfExporter, profileStore);
+        Presentation = new PresentationModeViewModel(engine);
+        // ライフマップの年セルから、そのテーマの画面を年を選んだ状態で開く。
+        ThemeLifeMap = new ThemeLifeMapViewModel(engine) { OpenThemeYear = NavigateToThemeDetailYear };
+        ThemeWealth = new ThemeDetailViewModel(ThemeKind.Wealth, engine);
+        ThemeHealth = new ThemeDetailViewModel(ThemeKind.Health, engine);
+        ThemeRelationship = new ThemeDetailViewModel(ThemeKind.Relationship, engine);
+        ThemeCareer = new ThemeDetailViewModel(ThemeKind.Career, engine);
+        Learning = new LearningViewModel();
+
+        NavItems = [];
+        NavItems.CollectionChanged += OnPdfReportCollectionChanged;
+        Customers = [];
+        RuleSets = [];
+        QualityWarnings = [];
+        RuleSetComparisonRows = [];
+        GenderOptions = ["男", "女"];
+        ReadingThemeOptions = ["総合鑑定", "恋愛", "結婚", "仕事", "転職", "健康", "金運"];
+        UserYearBoundaryOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.YearBoundary);
+        UserDayBoundaryOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.DayBoundary);
+        UserTimeAdjustmentOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.TimeAdjustment);
+        UserHiddenStemOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.HiddenStem);
+        UserTenGodLabelOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.TenGodLabels);
+        UserLuckDirectionOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.LuckDirection);
+        UserLuckStartOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.LuckStart);
+        UserStrengthOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.Strength);
+        UserStructureOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.Structure);
+        UserShinsatsuOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.Shinsatsu);
+        UserVoidDisplayOptions = RuleSetAxisLabels.Labels(RuleSetAxisLabels.VoidDisplay);
+        // このエディションで開ける画面だけをナビに出す（ChartDetails・MasterDataManagement は親画面の中、
+        // 初回診断・手動認証はナビの外）。
+        EditionNavItems = AllNavItems.Where(n => AppScreenPolicy.IsAllowed(n.Screen)).ToList();
+
+        LoadUserRuleSet();
+        LoadCustomers();
+        LoadPractice();
+        ApplyTrialRestrictions();
+        ApplyStartupRoute();
+    }
+
+    /// <summary>製品版のナビ項目の並び（画面の表示順）。</summary>
+    private static IReadOnlyList<NavItem> AllNavItems =>
+    [
+        new(AppScreen.Dashboard, "ダッシュボード", "🏠"),
+        new(AppScreen.CustomerManagement, "顧客管理", "👥"),
+        new(AppScreen.IntakeExecution, "鑑定実行", "💻"),
+        new(AppScreen.ChartWorkbench, "命式", "📊"),
+        new(AppScreen.AdvancedTechniques, "高度技法", "🧭"),
+        new(AppScreen.FortuneInsights, "運勢・開運", "🍀"),
+        new(AppScreen.PersonReading, "六親・性格・健康", "👪"),
+        new(AppScreen.SeasonalStages, "五行の勢い・空亡", "🌗"),
+        new(AppScreen.RelationWheel, "命式相関図", "🔗"),
+        new(AppScreen.FortuneCycles, "大運・年運", "📈"),
+        new(AppScreen.RuleSetComparison, "流派比較", "⚖️"),
+        new(AppScreen.Compatibility, "相性鑑定", "💞"),
+        new(AppScreen.ThemeLifeMap, "ライフマップ", "🗺️"),
+        new(AppScreen.ThemeWealth, "金運", "💰"),
+        new(AppScreen.ThemeHealth, "健康・体調", "🌿"),
+        new(AppScreen.ThemeRelationship, "恋愛・結婚", "💍"),
+        new(AppScreen.ThemeCareer, "仕事・転職", "💼"),
+        new(AppScreen.ReadingTextEditor, "鑑定文", "📝"),
+        new(AppScreen.PdfReport, "PDF出力", "📄"),
+        new(AppScreen.ReportStudio, "鑑定書スタジオ", "🗂️"),
+        new(AppScreen.MailReadingPack, "メール鑑定パック", "✉️"),
+        new(AppScreen.LiveCockpit, "ライブ鑑定", "🎙️"),
+        new(AppScreen.PresentationMode, "プレゼンモード", "🖥️"),
+        new(AppScreen.PerpetualCalendar, "干支万年暦", "🗓️"),
+        new(AppScreen.Practice, "予約・売上", "📅"),
+        new(AppScreen.Learning, "学習", "🎓"),
+        new(AppScreen.RuleSetSettings, "流派・マスタ", "🛠️"),
+        new(AppScreen.AiAssistant, "AIアシスタント", "🤖"),
+        new(AppScreen.SocialPost, "SNS投稿", "📣"),
+        new(AppScreen.Settings, "設定", "⚙️"),
+    ];
 
     /// <summary>鑑定書スタジオ ViewModel。</summary>
     public ReportStudioViewModel ReportStudio { get; }

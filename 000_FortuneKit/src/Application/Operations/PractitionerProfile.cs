@@ -10,7 +10,8 @@ public sealed record PractitionerProfile(
     string AccentHexColor,
     string InkStampCharacter,
     string Disclaimer,
-    string PractitionerName = "")
+    string PractitionerName = "",
+    string PractitionerContact = "")
 {
     /// <summary>屋号（表紙・フッター・カードに出す名前）。</summary>
     public string Brand => StudioName;

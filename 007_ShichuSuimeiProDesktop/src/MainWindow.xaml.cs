@@ -20,7 +20,7 @@ public partial class MainWindow : FluentWindow
     private readonly ShellViewModel _viewModel;
     /// <summary>
     /// Cache keyed by the resolved screen, not the requested one, so all six chart sub-screens
-    /// share the single entry under AppScreen.Chart.
+    /// share the single entry under AppScreen.ChartWorkbench.
     /// </summary>
     private readonly Dictionary<AppScreen, FrameworkElement> _views = new();
     /// <summary>
@@ -84,13 +84,13 @@ public partial class MainWindow : FluentWindow
 
     private FrameworkElement ResolveView(AppScreen screen)
     {
-        // Example: ChartKouDan resolves to Chart and RuleSetSchedule to RuleSets, so each finds
-        // the same cached view as its parent screen.
-        var key = screen is AppScreen.ChartBody or AppScreen.ChartPalace or AppScreen.ChartPillars
-                  or AppScreen.ChartLearn or AppScreen.ChartTenGods or AppScreen.ChartKouDan
-                    ? AppScreen.Chart
-                    : screen is AppScreen.RuleSetSchedule
-                        ? AppScreen.RuleSets
+        // Example: RelationWheel resolves to ChartWorkbench and MasterDataManagement to
+        // RuleSetSettings, so each finds the same cached view as its parent screen.
+        var key = screen is AppScreen.ChartDetails or AppScreen.AdvancedTechniques or AppScreen.FortuneInsights
+                  or AppScreen.PersonReading or AppScreen.SeasonalStages or AppScreen.RelationWheel
+                    ? AppScreen.ChartWorkbench
+                    : screen is AppScreen.MasterDataManagement
+                        ? AppScreen.RuleSetSettings
                         : screen;
 
         if (_views.TryGetValue(key, out var existing)) return existing;
@@ -99,21 +99,21 @@ public partial class MainWindow : FluentWindow
         // is a separate instance from the real dashboard.
         var created = key switch
         {
-            AppScreen.FirstRun => (FrameworkElement)new FirstRunView(),
-            AppScreen.Activation => new global::FortuneKit.Wpf.Views.ActivationView(),
+            AppScreen.FirstRunDiagnostics => (FrameworkElement)new FirstRunView(),
+            AppScreen.ManualActivation => new global::FortuneKit.Wpf.Views.ActivationView(),
             AppScreen.Dashboard => new DashboardView(),
-            AppScreen.Customers => new CustomersView(),
-            AppScreen.Sessions => new IntakeView(),
-            AppScreen.Chart => new ChartView(),
+            AppScreen.CustomerManagement => new CustomersView(),
+            AppScreen.IntakeExecution => new IntakeView(),
+            AppScreen.ChartWorkbench => new ChartView(),
             AppScreen.Learning => new LearningView(),
-            AppScreen.Fortune => new FortuneView(),
-            AppScreen.Comparison => new ComparisonView(),
+            AppScreen.FortuneCycles => new FortuneView(),
+            AppScreen.RuleSetComparison => new ComparisonView(),
             AppScreen.Compatibility => new CompatibilityView(),
-            AppScreen.Editor => new EditorView(),
-            AppScreen.Pdf => new PdfView(),
-            AppScreen.RuleSets => new RuleSetView(),
+            AppScreen.ReadingTextEditor => new EditorView(),
+            AppScreen.PdfReport => new PdfView(),
+            AppScreen.RuleSetSettings => new RuleSetView(),
             AppScreen.Practice => new PracticeView(),
-            AppScreen.LocalAi => new global::FortuneKit.Wpf.Views.AiAssistantView(),
+            AppScreen.AiAssistant => new global::FortuneKit.Wpf.Views.AiAssistantView(),
             AppScreen.SocialPost => new global::FortuneKit.Wpf.Views.SocialPostView(),
             AppScreen.Settings => new SettingsView(),
             AppScreen.ReportStudio => new ReportStudioView(),

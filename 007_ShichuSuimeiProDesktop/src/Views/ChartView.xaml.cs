@@ -16,16 +16,16 @@ public partial class ChartView : UserControl
 
     public void SelectTabFor(AppScreen screen)
     {
-        // Example: ChartTenGods selects tab 5, while Chart itself and any other screen select tab
-        // 0.
+        // Example: SeasonalStages selects tab 5, while ChartWorkbench itself and any other screen
+        // select tab 0.
         Tabs.SelectedIndex = screen switch
         {
-            AppScreen.ChartBody => 1,
-            AppScreen.ChartPalace => 2,
-            AppScreen.ChartPillars => 3,
-            AppScreen.ChartLearn => 4,
-            AppScreen.ChartTenGods => 5,
-            AppScreen.ChartKouDan => 6,
+            AppScreen.ChartDetails => 1,
+            AppScreen.AdvancedTechniques => 2,
+            AppScreen.FortuneInsights => 3,
+            AppScreen.PersonReading => 4,
+            AppScreen.SeasonalStages => 5,
+            AppScreen.RelationWheel => 6,
             _ => 0
         };
     }

@@ -1,5 +1,5 @@
 /*
- * Loads the rule-set screen; SelectTabFor shows the second tab for AiFortuneDiagnosis and the
+ * Loads the rule-set screen; SelectTabFor shows the second tab for MasterDataManagement and the
  * first for any other screen.
  */
 using System.Windows.Controls;
@@ -14,5 +14,5 @@ public partial class RuleSetView : UserControl
         InitializeComponent();
     }
 
-    public void SelectTabFor(AppScreen screen) => Tabs.SelectedIndex = screen == AppScreen.AiFortuneDiagnosis ? 1 : 0;
+    public void SelectTabFor(AppScreen screen) => Tabs.SelectedIndex = screen == AppScreen.MasterDataManagement ? 1 : 0;
 }

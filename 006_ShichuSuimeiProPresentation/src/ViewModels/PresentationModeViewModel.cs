@@ -1,7 +1,7 @@
 /*
- * The full-screen presentation of a reading (premium). It shows one slide per PresentationTheme,
- * built from the chart, and a script tab: the reading text cut into timed chapters by
- * PresentationScriptBuilder for the chosen course length. A stopwatch measures the session; the
+ * The full-screen presentation of a reading (premium). The slide tab shows the chart figures of the
+ * chosen PresentationTheme (the view draws them from the shell's presenter); the script tab shows
+ * the reading text cut into timed chapters by PresentationScriptBuilder for the chosen course length. A stopwatch measures the session; the
  * view calls Tick once a second. As in the live cockpit, a new subject resets the stopwatch, while
  * showing the same person again keeps it.
  */
@@ -10,7 +10,6 @@ using System.Diagnostics;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using ShichuSuimeiPro.Core.Domain;
-using ShichuSuimeiPro.Core.Services;
 using ShichuSuimeiPro.Presentation.Navigation;
 
 namespace ShichuSuimeiPro.Presentation.ViewModels;
@@ -24,16 +23,9 @@ public sealed record ScriptSection(string Name, string Body, string FirstSentenc
 /// <summary>プレゼン全画面モード（プロプレミアム限定）。</summary>
 public sealed partial class PresentationModeViewModel : ObservableObject
 {
-    private readonly IShichuCalculationEngine _engine;
     private readonly Stopwatch _stopwatch = new();
-    private ChartResult? _chart;
     private string _readingText = "";
     private string _subjectKey = "";
-
-    public PresentationModeViewModel(IShichuCalculationEngine engine)
-    {
-        _engine = engine;
-    }
 
     public IReadOnlyList<PresentationThemeOption> ThemeOptions { get; } =
     [
@@ -43,30 +35,21 @@ public sealed partial class PresentationModeViewModel : ObservableObject
         new(PresentationTheme.VoidCalendar, "空亡カレンダー"),
     ];
 
-    public IReadOnlyList<int> CourseMinutesOptions => PresentationScriptBuilder.AvailableCourseMinutes;
-
     [ObservableProperty]
     private PresentationTheme _selectedTheme;
 
-    partial void OnSelectedThemeChanged(PresentationTheme value) => RefreshSlide();
-
+    /// <summary>鑑定時間（分）。原稿の章の持ち時間が変わる。</summary>
     [ObservableProperty]
-    private int _selectedCourseMinutes = 60;
+    private int _courseMinutes = 60;
 
-    partial void OnSelectedCourseMinutesChanged(int value) => RefreshScript();
+    partial void OnCourseMinutesChanged(int value) => RefreshScript();
 
-    /// <summary>true で原稿タブ、false でスライド。</summary>
+    /// <summary>0 がスライド、1 が原稿。</summary>
     [ObservableProperty]
-    private bool _isScriptTab;
+    private int _selectedTabIndex;
 
     [ObservableProperty]
     private bool _hasChart;
-
-    [ObservableProperty]
-    private string _slideTitle = "";
-
-    [ObservableProperty]
-    private string _status = "鑑定を実行するとプレゼン資料が表示されます。";
 
     [ObservableProperty]
     private string _elapsedLabel = "00:00";
@@ -74,7 +57,6 @@ public sealed partial class PresentationModeViewModel : ObservableObject
     [ObservableProperty]
     private bool _isTimerRunning;
 
-    public ObservableCollection<string> SlideLines { get; } = [];
     public ObservableCollection<ScriptChapter> ScriptChapters { get; } = [];
 
     public void SetChart(ChartResult? chart, string readingText, string customerId)
@@ -82,18 +64,13 @@ public sealed partial class PresentationModeViewModel : ObservableObject
         var key = chart is null ? customerId + "|" : $"{customerId}|{chart.Input.DisplayName}|{chart.Input.BirthDate:yyyyMMdd}|{chart.Input.BirthTime:HH:mm}|{chart.Input.Gender}";
         if (!string.Equals(key, _subjectKey, StringComparison.Ordinal)) ResetTimer();
         _subjectKey = key;
-        _chart = chart;
         _readingText = readingText ?? "";
         HasChart = chart is not null;
-        RefreshSlide();
         RefreshScript();
     }
 
     [RelayCommand]
-    private void ShowScriptTab() => IsScriptTab = true;
-
-    [RelayCommand]
-    private void ShowSlidesTab() => IsScriptTab = false;
+    private void ShowScriptTab() => SelectedTabIndex = 1;
 
     [RelayCommand]
     private void StartTimer()
@@ -131,55 +108,7 @@ public sealed partial class PresentationModeViewModel : ObservableObject
     {
         ScriptChapters.Clear();
         if (!AppEdition.IsPremium || string.IsNullOrWhiteSpace(_readingText)) return;
-        foreach (var chapter in PresentationScriptBuilder.Build(_readingText, SelectedCourseMinutes))
+        foreach (var chapter in PresentationScriptBuilder.Build(_readingText, CourseMinutes))
             ScriptChapters.Add(chapter);
-    }
-
-    private void RefreshSlide()
-    {
-        SlideLines.Clear();
-        SlideTitle = ThemeOptions.First(o => o.Theme == SelectedTheme).Label;
-        if (!AppEdition.IsPremium)
-        {
-            Status = "プレゼンモードはプロプレミアム版限定の機能です。";
-            return;
-        }
-        if (_chart is not { } chart)
-        {
-            Status = "鑑定を実行するとプレゼン資料が表示されます。";
-            return;
-        }
-
-        var today = DateOnly.FromDateTime(DateTime.Now);
-        var voidLabel = chart.Profile.VoidLabel;
-        switch (SelectedTheme)
-        {
-            case PresentationTheme.ChartMap:
-                foreach (var p in chart.Pillars)
-                    SlideLines.Add($"{p.Position}　{p.Pillar.Kanji}（{p.StemTenGod ?? "—"}・{p.TwelveStage}）{(p.IsVoidBranch ? "・" + voidLabel : "")}");
-                SlideLines.Add($"日主　{chart.DayStem}（{Sexagenary.StemElement(chart.DayStem)}）・{chart.Strength.Label}");
-                SlideLines.Add($"格局　{chart.Structure.Name}／用神　{chart.Yojin.PrimaryElement}（喜神 {chart.Yojin.FavorableElement}・忌神 {chart.Yojin.UnfavorableElement}）");
-                SlideLines.Add($"{voidLabel}　{chart.VoidBranches}");
-                break;
-            case PresentationTheme.ThisYearFortune:
-                var snapshot = LiveCockpitSnapshotBuilder.Build(_engine, chart, today);
-                SlideLines.Add($"{snapshot.ThisYear.Year}年　{snapshot.ThisYear.Pillar.Kanji}（{snapshot.ThisYear.StemTenGod}・{snapshot.ThisYear.TwelveStage}）{(snapshot.ThisYear.IsVoidYear ? "・" + voidLabel + "年" : "")}");
-                if (snapshot.ThisMonth is { } m) SlideLines.Add($"今月　{m.TermLabel}　{m.Pillar.Kanji}（{m.StemTenGod}）");
-                if (snapshot.CurrentLuck is { } l) SlideLines.Add($"大運　{l.Pillar.Kanji}（{l.StartAge}〜{l.EndAge}歳・{l.StemTenGod}・{l.TwelveStage}）");
-                SlideLines.Add($"今日　{snapshot.Today.Mark}　{snapshot.Today.Headline}");
-                break;
-            case PresentationTheme.LuckFlow:
-                var age = chart.AnnualBaseYear - chart.Input.BirthDate.Year;
-                foreach (var c in chart.LuckCycles)
-                    SlideLines.Add($"{c.StartAge}〜{c.EndAge}歳　{c.Pillar.Kanji}（{c.StemTenGod}・{c.TwelveStage}）{(age >= c.StartAge && age <= c.EndAge ? "　◀ 現在" : "")}");
-                break;
-            case PresentationTheme.VoidCalendar:
-                foreach (var y in _engine.BuildAnnualFortuneRange(chart, today.Year, 12).Where(y => y.IsVoidYear))
-                    SlideLines.Add($"{y.Year}年　{y.Pillar.Kanji}（{voidLabel}年）");
-                var voidDays = AuspiciousDayCalculator.ForMonth(chart, today.Year, today.Month).Where(d => d.IsVoid).Select(d => $"{d.Date.Day}日").ToList();
-                SlideLines.Add($"{today.Month}月の{voidLabel}日　{(voidDays.Count == 0 ? "なし" : string.Join("・", voidDays))}");
-                break;
-        }
-        Status = $"{chart.Input.DisplayName} 様　{SlideTitle}";
     }
 }

@@ -295,7 +295,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         ReportStudio = new ReportStudioViewModel(reportLayoutStore);
         LiveCockpit = new LiveCockpitViewModel(engine, cockpitNoteStore, confirmationDialog);
         MailReadingPack = new MailReadingPackViewModel(executeReading, mailTemplateStore, mailReadingPdfExporter, profileStore);
-        Presentation = new PresentationModeViewModel(engine);
+        Presentation = new PresentationModeViewModel();
         // ライフマップの年セルから、そのテーマの画面を年を選んだ状態で開く。
         ThemeLifeMap = new ThemeLifeMapViewModel(engine) { OpenThemeYear = NavigateToThemeDetailYear };
         ThemeWealth = new ThemeDetailViewModel(ThemeKind.Wealth, engine);

@@ -52,12 +52,14 @@ public sealed partial class ThemeDetailViewModel : ObservableObject
     [ObservableProperty]
     private string _status = "鑑定を実行すると、年ごとの流れが表示されます。";
 
-    /// <summary>選択中の年（未選択は null）。</summary>
+    /// <summary>選択中の年の棒（未選択は null）。</summary>
     [ObservableProperty]
-    private int? _selectedYear;
+    private ThemeDetailBarPoint? _selectedBar;
+
+    partial void OnSelectedBarChanged(ThemeDetailBarPoint? value) => RefreshCards();
 
     public ObservableCollection<ThemeDetailBarPoint> Bars { get; } = [];
-    public ObservableCollection<ThemeHighlightCard> Highlights { get; } = [];
+    public ObservableCollection<ThemeHighlightCard> Cards { get; } = [];
 
     public void SetChart(ChartResult? chart)
     {
@@ -68,19 +70,21 @@ public sealed partial class ThemeDetailViewModel : ObservableObject
     /// <summary>年を選び、その年のカードを出す。表示幅の外の年は選べない。</summary>
     public void ApplySelectedYear(int year)
     {
-        if (!Bars.Any(b => b.Year == year))
+        var bar = Bars.FirstOrDefault(b => b.Year == year);
+        if (bar is null)
         {
             Status = $"{year}年は表示範囲の外です。表示幅を広げてから選んでください。";
             return;
         }
-        SelectedYear = year;
-        RefreshHighlights();
+        SelectedBar = bar;
     }
 
     private void Refresh()
     {
+        var selectedYear = SelectedBar?.Year;
+        SelectedBar = null;
         Bars.Clear();
-        Highlights.Clear();
+        Cards.Clear();
         if (!AppEdition.IsPremium)
         {
             Status = "テーマ別ライフマップはプロプレミアム版限定の機能です。";
@@ -105,23 +109,23 @@ public sealed partial class ThemeDetailViewModel : ObservableObject
             };
             Bars.Add(new ThemeDetailBarPoint(s.Year, ages[s.Year], s.Level, ThemeLifeMapViewModel.LevelSymbol(s.Level), MaxBarHeight * ratio, s.ReasonText));
         }
-        // 選択中の年が新しい範囲に無ければ、選択を外す。
-        if (SelectedYear is { } y && !Bars.Any(b => b.Year == y)) SelectedYear = null;
         Status = Bars.All(b => b.Level == ThemeScoreCalculator.LevelNormal)
             ? ThemeScoreCalculator.NoMovementNoticeText(Title)
             : $"{Bars[0].Year}年〜{Bars[^1].Year}年（{SelectedRangeOption.Label}）の{Title}の流れです。";
-        RefreshHighlights();
+        // 選択中の年は、新しい範囲にもあれば選び直す。
+        SelectedBar = Bars.FirstOrDefault(b => b.Year == selectedYear);
+        RefreshCards();
     }
 
-    private void RefreshHighlights()
+    private void RefreshCards()
     {
-        Highlights.Clear();
+        Cards.Clear();
         if (_chart is null) return;
         var profile = ThemeScoreCalculator.BuildProfile(_chart, Theme);
-        Highlights.Add(new ThemeHighlightCard("命式の注目点", profile.HighlightText, profile.SummaryText));
+        Cards.Add(new ThemeHighlightCard("命式の注目点", profile.HighlightText, profile.SummaryText));
         var strong = Bars.Where(b => b.Level == ThemeScoreCalculator.LevelStrong).Select(b => $"{b.Year}年").ToList();
-        Highlights.Add(new ThemeHighlightCard("動きが強まる年", strong.Count == 0 ? "—" : string.Join("・", strong), DisclaimerText));
-        if (SelectedYear is { } year && Bars.FirstOrDefault(b => b.Year == year) is { } bar)
-            Highlights.Add(new ThemeHighlightCard($"{bar.Year}年（{bar.Age}歳）", bar.Symbol, bar.ReasonText));
+        Cards.Add(new ThemeHighlightCard("動きが強まる年", strong.Count == 0 ? "—" : string.Join("・", strong), DisclaimerText));
+        if (SelectedBar is { } bar)
+            Cards.Add(new ThemeHighlightCard($"{bar.Year}年（{bar.Age}歳）", bar.Symbol, bar.ReasonText));
     }
 }

@@ -1,7 +1,8 @@
 /*
  * Premium life map: each theme (overall, money, health, love, work) rated year by year over the
  * chosen range, from ThemeScoreCalculator over the engine's annual rows. With a compatibility pair
- * it also shows the two people's love-and-marriage years side by side. A year cell opens that
+ * it also shows an excerpt for the two people: each one's love-and-marriage years and the years
+ * where they overlap. A year cell opens that
  * theme's own screen at that year through OpenThemeYear, which the shell hands in.
  */
 using System.Collections.ObjectModel;
@@ -17,8 +18,11 @@ namespace ShichuSuimeiPro.Presentation.ViewModels;
 /// <summary>人生マップの表示幅の選択肢。</summary>
 public sealed record ThemeLifeMapRangeOption(ThemeLifeMapRangeMode Mode, string Label);
 
+/// <summary>人生マップの1マス（テーマ・年・段階・記号・理由）。</summary>
+public sealed record ThemeLifeMapCell(ThemeKind Theme, int Year, int Level, string Symbol, string ReasonText);
+
 /// <summary>人生マップの1テーマ分の行。NoMovement は期間中ずっと平常（「※」印）。</summary>
-public sealed record ThemeLifeMapRow(ThemeKind Theme, string ThemeLabel, bool NoMovement, IReadOnlyList<ThemeYearScore> Cells);
+public sealed record ThemeLifeMapRow(ThemeKind Theme, string ThemeLabel, bool NoMovement, IReadOnlyList<ThemeLifeMapCell> Cells);
 
 /// <summary>テーマ別ライフマップ（プロプレミアム限定）。</summary>
 public sealed partial class ThemeLifeMapViewModel : ObservableObject
@@ -52,8 +56,8 @@ public sealed partial class ThemeLifeMapViewModel : ObservableObject
     public ObservableCollection<int> Years { get; } = [];
     public ObservableCollection<ThemeLifeMapRow> Rows { get; } = [];
 
-    /// <summary>相性の2人の恋愛・結婚運を同じ年で並べた行。相性未計算なら空。</summary>
-    public ObservableCollection<ThemeYearScore> CompatibilityRows { get; } = [];
+    /// <summary>相性の2人の抜粋（Aの恋愛・結婚運、Bの恋愛・結婚運、2人の重なり）。相性未計算なら空。</summary>
+    public ObservableCollection<ThemeLifeMapRow> CompatibilityRows { get; } = [];
 
     public string DisclaimerText => ThemeScoreCalculator.DisclaimerText;
 
@@ -78,7 +82,7 @@ public sealed partial class ThemeLifeMapViewModel : ObservableObject
 
     /// <summary>総合運の行は個別画面を持たないので開かない。</summary>
     [RelayCommand]
-    private void OpenYear(ThemeYearScore? cell)
+    private void OpenYear(ThemeLifeMapCell? cell)
     {
         if (cell is null || cell.Theme == ThemeKind.Overall) return;
         OpenThemeYear?.Invoke(cell.Theme, cell.Year);
@@ -104,10 +108,7 @@ public sealed partial class ThemeLifeMapViewModel : ObservableObject
         foreach (var a in annuals) Years.Add(a.Year);
         var scores = ThemeScoreCalculator.Compute(_chart, annuals);
         foreach (var theme in ThemeScoreCalculator.AllThemes)
-        {
-            var cells = scores.Where(s => s.Theme == theme).ToList();
-            Rows.Add(new ThemeLifeMapRow(theme, ThemeScoreCalculator.DisplayName(theme), ThemeScoreCalculator.IsAllNormal(cells), cells));
-        }
+            Rows.Add(ToRow(ThemeScoreCalculator.DisplayName(theme), scores.Where(s => s.Theme == theme).ToList()));
 
         if (_compatibility is not null && _chartA is not null && _chartB is not null)
         {
@@ -117,12 +118,18 @@ public sealed partial class ThemeLifeMapViewModel : ObservableObject
             var annualsB = _engine.BuildAnnualFortuneRange(_chartB, from, annuals.Count);
             var labelA = string.IsNullOrWhiteSpace(_chartA.Input.DisplayName) ? _compatibility.NameA : _chartA.Input.DisplayName;
             var labelB = string.IsNullOrWhiteSpace(_chartB.Input.DisplayName) ? _compatibility.NameB : _chartB.Input.DisplayName;
-            foreach (var row in ThemeScoreCalculator.ComputeCompatibilityOverlap(_chartA, annualsA, labelA, _chartB, annualsB, labelB))
-                CompatibilityRows.Add(row);
+            var love = new[] { ThemeKind.Relationship };
+            CompatibilityRows.Add(ToRow($"{labelA}様", ThemeScoreCalculator.Compute(_chartA, annualsA, love).Where(s => s.Theme == ThemeKind.Relationship).ToList()));
+            CompatibilityRows.Add(ToRow($"{labelB}様", ThemeScoreCalculator.Compute(_chartB, annualsB, love).Where(s => s.Theme == ThemeKind.Relationship).ToList()));
+            CompatibilityRows.Add(ToRow("2人の重なり", ThemeScoreCalculator.ComputeCompatibilityOverlap(_chartA, annualsA, labelA, _chartB, annualsB, labelB)));
         }
 
         Status = $"{Years[0]}年〜{Years[^1]}年（{SelectedRangeOption.Label}）のテーマ別の流れです。";
     }
+
+    private static ThemeLifeMapRow ToRow(string label, IReadOnlyList<ThemeYearScore> scores) =>
+        new(scores.Count > 0 ? scores[0].Theme : ThemeKind.Overall, label, ThemeScoreCalculator.IsAllNormal(scores),
+            scores.Select(s => new ThemeLifeMapCell(s.Theme, s.Year, s.Level, LevelSymbol(s.Level), s.ReasonText)).ToList());
 
     internal static IReadOnlyList<ThemeLifeMapRangeOption> DefaultRangeOptions() =>
     [

@@ -2,7 +2,6 @@
  * Holds the product's licence public key as PEM text and reports whether that text is free of the
  * placeholder marker.
  */
-using FortuneKit.Application.Licensing;
 
 namespace ShichuSuimeiPro.Application.Licensing;
 

@@ -1,20 +1,32 @@
 /*
- * Contracts for a family matrix PDF built from a list of customer records, with an optional
- * watermark and licence, plus the member-count bounds.
+ * Contracts for a family matrix PDF built from named members with their computed charts, plus the
+ * member-count bounds.
  */
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
 
 namespace ShichuSuimeiPro.Application.Operations;
 
+/// <summary>マトリクスに載る家族 1 名（表示名と命式）。</summary>
+public sealed record FamilyMatrixMember(string DisplayName, ChartResult Chart);
+
 /// <summary>家族格局相生相克マトリクス（3〜6名）。</summary>
 public sealed record FamilyMatrixPdfRequest(
-    string OutputPath,
-    IReadOnlyList<CustomerRecord> Members,
-    string WatermarkText = "",
-    FortuneKit.Domain.ProLicense? License = null);
+    string FamilyName,
+    IReadOnlyList<FamilyMatrixMember> Members,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
 
-public sealed record FamilyMatrixPdfResult(string OutputPath, int OutputBytes);
+public sealed record FamilyMatrixPdfResult(
+    string OutputPath,
+    long BytesWritten,
+    int PageCount,
+    int PairCount,
+    DateTimeOffset CreatedAt,
+    string Message);
 
 public interface IFamilyMatrixPdfExporter
 {

@@ -4,7 +4,6 @@
 using System;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
-using ShichuSuimeiPro.Core.Utilities;
 
 namespace ShichuSuimeiPro.Application.Operations;
 

@@ -1,7 +1,8 @@
 /*
- * Contract for a monthly deep report PDF for one chart; the target month is given as separate Year
- * and Month integers.
+ * Contract for a monthly deep report PDF for one chart and year, built from that year's monthly
+ * fortune rows.
  */
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
 using ShichuSuimeiPro.Rulesets;
@@ -9,18 +10,19 @@ using ShichuSuimeiPro.Rulesets;
 namespace ShichuSuimeiPro.Application.Operations;
 
 /// <summary>
-/// Year and Month are plain ints, so the record itself does not check their range.
+/// MonthlyFortunes are the engine's rows for Year; the record itself does not check them.
 /// </summary>
 public sealed record MonthlyDeepReportPdfRequest(
-    string OutputPath,
-    ChartResult Chart,
+    string CustomerName,
     int Year,
-    int Month,
-    string RuleSetId,
-    string WatermarkText = "",
-    FortuneKit.Domain.ProLicense? License = null);
+    ChartResult PersonChart,
+    IReadOnlyList<MonthlyFortuneRow> MonthlyFortunes,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
 
-public sealed record MonthlyDeepReportPdfResult(string OutputPath, int OutputBytes);
+public sealed record MonthlyDeepReportPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface IMonthlyDeepReportPdfExporter
 {

@@ -1,21 +1,21 @@
 /*
- * Contract for a perpetual calendar PDF: a chart, a start-to-end year range, a rule set id, and an
- * optional watermark and licence; the result reports the path and byte count.
+ * Contract for a perpetual calendar PDF of one year, marked against a chart's void branches; the
+ * result reports the path, size and page count.
  */
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Core.Domain;
 
 namespace ShichuSuimeiPro.Application.Operations;
 
 public sealed record PerpetualCalendarPdfRequest(
-    string OutputPath,
+    int Year,
+    string OutputDirectory,
     ChartResult Chart,
-    int StartYear,
-    int EndYear,
-    string RuleSetId,
-    string WatermarkText = "",
-    FortuneKit.Domain.ProLicense? License = null);
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
 
-public sealed record PerpetualCalendarPdfResult(string OutputPath, int OutputBytes);
+public sealed record PerpetualCalendarPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface IPerpetualCalendarPdfExporter
 {

@@ -1,7 +1,8 @@
 /*
  * Contracts for a premium batch kind choice and the Kaiun Techo PDF. The request carries a chart,
- * a reference moment AsOf, a rule set id, and an optional watermark and licence.
+ * the year with its monthly and yearly fortunes, one calendar SVG per month, and the output folder.
  */
+using FortuneKit.Application.Operations;
 using FortuneKit.Domain;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Rulesets;
@@ -19,14 +20,18 @@ public enum PremiumBatchKind
 }
 
 public sealed record KaiunTechoPdfRequest(
-    string OutputPath,
-    ChartResult Chart,
-    DateTime AsOf,
-    string RuleSetId,
-    string WatermarkText = "",
-    FortuneKit.Domain.ProLicense? License = null);
+    string CustomerName,
+    int Year,
+    ChartResult PersonChart,
+    IReadOnlyList<MonthlyFortuneRow> MonthlyFortunes,
+    AnnualFortuneRow YearFortune,
+    IReadOnlyList<string> MonthCalendarSvgs,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null,
+    bool IsTrial = false,
+    string? DesignThemeId = null);
 
-public sealed record KaiunTechoPdfResult(string OutputPath, int OutputBytes);
+public sealed record KaiunTechoPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface IKaiunTechoPdfExporter
 {

@@ -7,6 +7,9 @@ public sealed record ReportLayoutSettings(
     string CustomChapterTitle,
     string CustomChapterBody);
 
+/// <summary>章ごとの表示・非表示（Key は章の識別子）。</summary>
+public sealed record ReportChapterSetting(string Key, bool Enabled);
+
 /// <summary>章のひと項目。</summary>
 public sealed record ReportChapterInfo(string Key, string DisplayName, string Description);
 

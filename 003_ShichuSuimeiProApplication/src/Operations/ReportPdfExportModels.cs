@@ -1,11 +1,10 @@
 /*
- * Defines request, result and exporter contracts for two PDF reports. One compares a history chart
- * with a current chart under given labels; the other covers a period between two dates with large,
- * small and yearly luck texts.
+ * Defines request, result and exporter contracts for two PDF reports. One lists the fortune changes
+ * since the last check and those ahead; the other scans a span of days for a purpose.
  */
 using System.Text.Encodings.Web;
 using System.Text.Json;
-using FortuneKit.Application.TelemetryDiagnostics;
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
 using ShichuSuimeiPro.Rulesets;
@@ -13,17 +12,19 @@ using ShichuSuimeiPro.Rulesets;
 namespace ShichuSuimeiPro.Application.Operations;
 
 /// <summary>
-/// WatermarkText defaults to an empty string and License to null, so callers may omit both.
+/// SinceLastCheckEvents matter only when HasPreviousCheck is true; Profile, IsTrial and
+/// DesignThemeId may be omitted.
 /// </summary>
-public sealed record DiffReportPdfRequest(string OutputPath, ChartResult HistoryChart, ChartResult CurrentChart,
-    string HistoryLabel, string CurrentLabel,
-    string RuleSetId,
-    string WatermarkText = "", FortuneKit.Domain.ProLicense? License = null);
+public sealed record DiffReportPdfRequest(string CustomerName, DateOnly FromDate, DateOnly ToDate,
+    bool HasPreviousCheck,
+    IReadOnlyList<ChangeEvent> SinceLastCheckEvents, IReadOnlyList<ChangeEvent> UpcomingEvents,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null, bool IsTrial = false, string? DesignThemeId = null);
 
 /// <summary>
-/// OutputBytes reports the written file size as an int.
+/// BytesWritten reports the written file size.
 /// </summary>
-public sealed record DiffReportPdfResult(string OutputPath, int OutputBytes);
+public sealed record DiffReportPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface IDiffReportPdfExporter
 {
@@ -31,15 +32,13 @@ public interface IDiffReportPdfExporter
 }
 
 /// <summary>
-/// The three luck values are passed as already-prepared strings, not computed by the exporter
-/// contract.
+/// Purpose is a label only; the days from FromDate are scanned the same way for every purpose.
 /// </summary>
-public sealed record TakujitsuReportPdfRequest(string OutputPath, ChartResult Chart,
-    string LargeLuck, string SmallLuck, string YearlyLuck,
-    DateTime PeriodStart, DateTime PeriodEnd, string RuleSetId,
-    string WatermarkText = "", FortuneKit.Domain.ProLicense? License = null);
+public sealed record TakujitsuReportPdfRequest(string CustomerName, string Purpose,
+    DateOnly FromDate, int Days, ChartResult Chart, string OutputDirectory,
+    PractitionerProfile? Profile = null, bool IsTrial = false, string? DesignThemeId = null);
 
-public sealed record TakujitsuReportPdfResult(string OutputPath, int OutputBytes);
+public sealed record TakujitsuReportPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface ITakujitsuReportPdfExporter
 {

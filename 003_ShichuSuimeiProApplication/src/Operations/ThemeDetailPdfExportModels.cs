@@ -1,7 +1,8 @@
 /*
- * Contract for a PDF detailing one theme of a chart, chosen from a fixed set of themes, with an
- * optional watermark and licence.
+ * Contract for a PDF detailing one theme of a chart over the given years, chosen from a fixed set
+ * of themes, plus the per-year theme score row the score calculator produces.
  */
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;
 using ShichuSuimeiPro.Rulesets;
@@ -21,11 +22,20 @@ public enum ThemeKind
     Career
 }
 
-public sealed record ThemeDetailPdfRequest(string OutputPath, ChartResult Chart, ThemeKind Theme,
-    string RuleSetId,
-    string WatermarkText = "", FortuneKit.Domain.ProLicense? License = null);
+/// <summary>
+/// テーマ 1 つ・1 年ぶんの判定（Level は 0 平常・1 そわそわ・2 ワクワク・3 整える）。
+/// </summary>
+public sealed record ThemeYearScore(ThemeKind Theme, int Year, int Level, string ReasonCode, string ReasonText);
 
-public sealed record ThemeDetailPdfResult(string OutputPath, int OutputBytes);
+public sealed record ThemeDetailPdfRequest(string CustomerName, ChartResult Chart, ThemeKind Theme,
+    IReadOnlyList<int> Years,
+    string OutputDirectory,
+    PractitionerProfile? Profile = null, bool IsTrial = false, string? DesignThemeId = null);
+
+/// <summary>
+/// An empty OutputPath means nothing was written, and Message says why.
+/// </summary>
+public sealed record ThemeDetailPdfResult(string OutputPath, long BytesWritten, int PageCount, DateTimeOffset CreatedAt, string Message);
 
 public interface IThemeDetailPdfExporter
 {

@@ -11,9 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FortuneKit.Domain;
-using ShichuSuimeiPro.Core.Services.Ruleset;
 using ShichuSuimeiPro.Core.Services;
-using ShichuSuimeiPro.Core.Services.Models;
 using ShichuSuimeiPro.Core.Domain;
 
 namespace ShichuSuimeiPro.Application.Operations;

@@ -1,7 +1,7 @@
 /*
  * Contract that turns a chart and a theme string into a reading text DTO.
  */
-using FortuneKit.Application;
+using FortuneKit.Application.Operations;
 using FortuneKit.Domain;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;

@@ -7,6 +7,7 @@
  * CheckQuality, and the issues it finds are returned with the text in a ReadingTextDto.
  */
 using System.Text;
+using FortuneKit.Application.Operations;
 using ShichuSuimeiPro.Application.Readings;
 using ShichuSuimeiPro.Core.Domain;
 using ShichuSuimeiPro.Core.Services;

@@ -29,7 +29,7 @@ public static class SnsContentBuilder
         string tws = Sexagenary.TwelveStage(day.Stem, day.Branch);
         string hh = Sexagenary.MainHiddenStem(day.Branch);
         string east = Sexagenary.TenGod(day.Stem, hh);
-        string label = Sexagenary.ApplyTenGodLabel(TenGodLabelMode.Traditional, east);
+        string label = Sexagenary.ApplyTenGodLabel(TenGodLabelMode.Standard, east);
         string g = Sexagenary.TenGodGroup(label);
         string qi = $"{Sexagenary.StemElement(day.Stem)}の{Sexagenary.StemPolarity(day.Stem)}";
         string keyTws = tws;

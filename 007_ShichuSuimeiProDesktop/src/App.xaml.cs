@@ -702,7 +702,7 @@ public partial class App : System.Windows.Application
                     "year" or "this-year" or "thisyear" => PresentationTheme.YearFortune,
                     "luck" or "luck-flow" or "luckflow" => PresentationTheme.LuckFlow,
                     "void" or "calendar" or "void-calendar" => PresentationTheme.VoidCalendar,
-                    _ => PresentationTheme.TakujitsuHiritsu,
+                    _ => PresentationTheme.ChartMap,
                 };
             }
 

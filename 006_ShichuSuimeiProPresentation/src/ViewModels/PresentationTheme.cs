@@ -1,5 +1,6 @@
 /*
- * The four chapter topics a presentation can show.
+ * The four chapter topics a presentation can show; YearFortune is the command line's name for
+ * ThisYearFortune.
  */
 namespace ShichuSuimeiPro.Presentation.ViewModels;
 
@@ -10,4 +11,5 @@ public enum PresentationTheme
     ThisYearFortune,
     LuckFlow,
     VoidCalendar,
+    YearFortune = ThisYearFortune,
 }

@@ -7,3 +7,18 @@ public interface IPrepSheetPdfExporter
 {
     PrepSheetPdfResult Export(PrepSheetPdfRequest request);
 }
+
+/// <summary>予約一件分の準備シートの中身（顧客の命式の要点・前回の鑑定・最新の覚え書き）。</summary>
+public sealed record PrepSheetEntry(
+    FortuneKit.Application.Practice.AppointmentDto Appointment,
+    string CustomerName,
+    bool CustomerMatched,
+    IReadOnlyList<string> ChartLines,
+    string? LastSession,
+    string? LatestNote);
+
+/// <summary>一日分の鑑定準備シートの依頼。</summary>
+public sealed record PrepSheetPdfRequest(DateOnly TargetDate, IReadOnlyList<PrepSheetEntry> Entries, string OutputDirectory);
+
+/// <summary>書き出した準備シートのパス・ページ数・メッセージ。</summary>
+public sealed record PrepSheetPdfResult(string OutputPath, int PageCount, string Message);

@@ -115,7 +115,22 @@ internal static class Fonts
         {
             foreach (var (run, font) in Runs(text, s))
             {
-                canvas.DrawText(run, x, baseline, SKTextAlign.Left, font, paint);
+                // The run carries its text and clusters, so the PDF says which characters each glyph
+                // stands for (a glyph shared by 用 and the radical ⽤ is then read back as 用).
+                var glyphs = font.GetGlyphs(run);
+                var bytes = Encoding.UTF8.GetBytes(run);
+                using var builder = new SKTextBlobBuilder();
+                var buffer = builder.AllocateTextRun(font, glyphs.Length, x, baseline, bytes.Length, null);
+                glyphs.CopyTo(buffer.Glyphs);
+                bytes.CopyTo(buffer.Text);
+                var (offset, index) = (0, 0);
+                foreach (var rune in run.EnumerateRunes())
+                {
+                    if (index < glyphs.Length) buffer.Clusters[index++] = (uint)offset;
+                    offset += rune.Utf8SequenceLength;
+                }
+                using var blob = builder.Build();
+                if (blob is not null) canvas.DrawText(blob, 0, 0, paint);
                 x += font.MeasureText(run);
             }
         }

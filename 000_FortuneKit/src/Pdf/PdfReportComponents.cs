@@ -22,7 +22,7 @@ public static class PdfReportComponents
         => string.Concat(name.Select(c => InvalidFileNameChars.Contains(c) || char.IsControl(c) ? '_' : c));
 
     /// <summary>A4・余白・紙色・本文の書体。体験版は各頁に透かしを重ねる。</summary>
-    public static void ConfigurePage(this PageDescriptor page, PdfReportContext ctx)
+    public static void ConfigurePage(PageDescriptor page, PdfReportContext ctx)
     {
         var p = ctx.Palette;
         page.Size(PageSizes.A4);
@@ -38,7 +38,7 @@ public static class PdfReportComponents
     }
 
     /// <summary>罫線の下に屋号と頁番号（n / 総頁）。</summary>
-    public static void AddFooter(this PageDescriptor page, PdfReportContext ctx)
+    public static void AddFooter(PageDescriptor page, PdfReportContext ctx)
     {
         var p = ctx.Palette;
         page.Footer().PaddingTop(8).Column(column =>
@@ -59,7 +59,7 @@ public static class PdfReportComponents
     }
 
     /// <summary>章の見出し（臙脂の帯・題・副題・金の罫）。</summary>
-    public static void AddHeading(this ColumnDescriptor column, PdfReportContext ctx, string title, string? subtitle = null)
+    public static void AddHeading(ColumnDescriptor column, PdfReportContext ctx, string title, string? subtitle = null)
     {
         var p = ctx.Palette;
         var sub = ctx.IsTrial ? ctx.TrialTag + subtitle : subtitle;
@@ -78,7 +78,7 @@ public static class PdfReportComponents
     }
 
     /// <summary>2 列表の 1 行（項目名・値）。</summary>
-    public static void AddKeyValueRow(this TableDescriptor table, PdfReportContext ctx, string key, string? value)
+    public static void AddKeyValueRow(TableDescriptor table, PdfReportContext ctx, string key, string? value)
     {
         var p = ctx.Palette;
         table.Cell().Background(p.Washi).BorderBottom(0.7f).BorderColor(p.Line).Padding(6)
@@ -99,10 +99,10 @@ public static class PdfReportComponents
         var p = ctx.Palette;
         container.Page(page =>
         {
-            page.ConfigurePage(ctx);
+            ConfigurePage(page, ctx);
             page.Content().Column(column =>
             {
-                column.AddHeading(ctx, title, subtitle);
+                AddHeading(column, ctx, title, subtitle);
                 var any = false;
                 foreach (var group in groups)
                 {
@@ -139,7 +139,7 @@ public static class PdfReportComponents
                 if (!any)
                     column.Item().PaddingTop(14).Text("該当データなし（鑑定実行後に出力されます）").FontSize(10).FontColor(p.SubInk);
             });
-            page.AddFooter(ctx);
+            AddFooter(page, ctx);
         });
     }
 
@@ -165,13 +165,13 @@ public static class PdfReportComponents
         }
         container.Page(page =>
         {
-            page.ConfigurePage(ctx);
+            ConfigurePage(page, ctx);
             page.Content().Column(column =>
             {
-                column.AddHeading(ctx, title, subtitle);
+                AddHeading(column, ctx, title, subtitle);
                 foreach (var section in sections) AddSection(column, ctx, section);
             });
-            page.AddFooter(ctx);
+            AddFooter(page, ctx);
         });
     }
 
@@ -182,10 +182,10 @@ public static class PdfReportComponents
         var section = Sections(readingText).FirstOrDefault(s => s.Heading?.StartsWith(heading, StringComparison.Ordinal) == true);
         container.Page(page =>
         {
-            page.ConfigurePage(ctx);
+            ConfigurePage(page, ctx);
             page.Content().Column(column =>
             {
-                column.AddHeading(ctx, heading);
+                AddHeading(column, ctx, heading);
                 if (section is not null) AddSection(column, ctx, section with { Heading = null });
                 column.Item().PaddingTop(24).Background(p.Washi).Border(1).BorderColor(p.Line).Padding(12).Column(card =>
                 {
@@ -198,7 +198,7 @@ public static class PdfReportComponents
                 column.Item().PaddingTop(4).Text((ctx.IsTrial ? ctx.TrialTag : string.Empty) + ctx.Profile.Disclaimer)
                     .FontSize(9.5f).LineHeight(1.6f).FontColor(p.SubInk);
             });
-            page.AddFooter(ctx);
+            AddFooter(page, ctx);
         });
     }
 
@@ -214,7 +214,7 @@ public static class PdfReportComponents
         var p = ctx.Palette;
         container.Page(page =>
         {
-            page.ConfigurePage(ctx);
+            ConfigurePage(page, ctx);
             page.Content().PaddingTop(36).Column(column =>
             {
                 column.Item().AlignCenter().Text(content.Title).FontSize(24).Bold().FontColor(p.Navy);
@@ -231,16 +231,16 @@ public static class PdfReportComponents
                         c.ConstantColumn(100);
                         c.RelativeColumn();
                     });
-                    table.AddKeyValueRow(ctx, "鑑定テーマ", theme);
-                    table.AddKeyValueRow(ctx, "使用流派", ruleSetName);
-                    table.AddKeyValueRow(ctx, "作成日", DateTime.Now.ToString("yyyy年M月d日"));
+                    AddKeyValueRow(table, ctx, "鑑定テーマ", theme);
+                    AddKeyValueRow(table, ctx, "使用流派", ruleSetName);
+                    AddKeyValueRow(table, ctx, "作成日", DateTime.Now.ToString("yyyy年M月d日"));
                 });
                 if (File.Exists(ctx.Profile.LogoPath))
                     column.Item().PaddingTop(28).AlignCenter().Width(90).Image(ctx.Profile.LogoPath);
                 column.Item().PaddingTop(28).AlignCenter().Text(ctx.Profile.Brand).FontSize(13).SemiBold().FontColor(p.Navy);
                 column.Item().PaddingTop(14).AlignCenter().Text(content.Note).FontSize(9).FontColor(p.SubInk);
             });
-            page.AddFooter(ctx);
+            AddFooter(page, ctx);
         });
     }
 
@@ -281,4 +281,18 @@ public static class PdfReportComponents
         foreach (var paragraph in section.Paragraphs)
             column.Item().PaddingTop(6).Text(paragraph).FontSize(10.2f).LineHeight(1.7f).FontColor(p.Ink);
     }
+}
+
+/// <summary>
+/// 頁設定・フッター・見出し・項目行を拡張メソッドの形（page.ConfigurePage(ctx) など）でも呼べるようにする。
+/// using static では拡張メソッドを静的メソッドとして呼べないため、本体は PdfReportComponents の静的メソッドに置く。
+/// </summary>
+public static class PdfReportComponentExtensions
+{
+    public static void ConfigurePage(this PageDescriptor page, PdfReportContext ctx) => PdfReportComponents.ConfigurePage(page, ctx);
+    public static void AddFooter(this PageDescriptor page, PdfReportContext ctx) => PdfReportComponents.AddFooter(page, ctx);
+    public static void AddHeading(this ColumnDescriptor column, PdfReportContext ctx, string title, string? subtitle = null)
+        => PdfReportComponents.AddHeading(column, ctx, title, subtitle);
+    public static void AddKeyValueRow(this TableDescriptor table, PdfReportContext ctx, string key, string? value)
+        => PdfReportComponents.AddKeyValueRow(table, ctx, key, value);
 }

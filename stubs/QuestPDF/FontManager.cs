@@ -67,7 +67,10 @@ internal static class Fonts
         // A face lighter than the wanted bold weight is thickened.
         var embolden = s.Weight >= 600 && face.FontWeight < 600;
         if (!FontCache.TryGetValue((face, s.Size, embolden), out var font))
-            FontCache[(face, s.Size, embolden)] = font = new SKFont(face, s.Size) { Embolden = embolden, Subpixel = true };
+            FontCache[(face, s.Size, embolden)] = font = new SKFont(face, s.Size)
+            {
+                Embolden = embolden, Subpixel = true, LinearMetrics = true, Hinting = SKFontHinting.None, Edging = SKFontEdging.Antialias,
+            };
         return font;
     }
 

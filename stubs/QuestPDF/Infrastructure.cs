@@ -42,9 +42,9 @@ public sealed record TextStyle
 /// <summary>Settings of GenerateImages: resolution in dots per inch and the image format.</summary>
 public sealed class ImageGenerationSettings
 {
-    public int RasterDpi { get; set; } = 288;
-    public ImageFormat ImageFormat { get; set; } = ImageFormat.Png;
-    public ImageCompressionQuality ImageCompressionQuality { get; set; } = ImageCompressionQuality.High;
+    public int RasterDpi { get; set; } = 72;
+    public ImageFormat ImageFormat { get; set; }
+    public ImageCompressionQuality ImageCompressionQuality { get; set; }
 }
 
 public enum ImageFormat

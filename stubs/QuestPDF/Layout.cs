@@ -334,7 +334,7 @@ internal sealed class StackBox(List<Box> children, float width) : Box(width, chi
                 used += children[i].Height;
                 continue;
             }
-            var (part, rest) = children[i].Split(space - used, force && head.Count == 0);
+            var (part, rest) = children[i].Split(space - used, force && used <= Tolerance);
             if (part is not null) head.Add(part);
             List<Box> tail = [.. rest is null ? [] : new[] { rest }, .. children.Skip(i + 1)];
             return (head.Count == 0 ? null : new StackBox(head, Width), tail.Count == 0 ? null : new StackBox(tail, Width));

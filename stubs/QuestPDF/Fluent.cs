@@ -29,8 +29,8 @@ public sealed class RowDescriptor
         return slot;
     }
 
-    /// <summary>Shares the width left by constant and auto items, in proportion to size.</summary>
-    public IContainer RelativeItem(float size = 1) => Add(ItemKind.Relative, size);
+    /// <summary>Shares the width left by constant and auto items equally with the other relative items.</summary>
+    public IContainer RelativeItem() => Add(ItemKind.Relative, 1);
     public IContainer ConstantItem(float size) => Add(ItemKind.Constant, size);
     /// <summary>As wide as its content.</summary>
     public IContainer AutoItem() => Add(ItemKind.Auto, 0);

@@ -264,7 +264,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         RestoreBackupUseCase restoreBackup,
         ISaveLocationPicker saveLocationPicker)
         : base(getLicenseStatus, activateLicense, createActivationRequest, runFirstDiagnostics, getStartupRoute, appState,
-            askAi, generateSocialPost, createBackup, restoreBackup, profileStore, saveLocationPicker, [])
+            askAi, generateSocialPost, createBackup, restoreBackup, profileStore, saveLocationPicker)
     {
         _getUserRuleSet = getUserRuleSet;
         _saveUserRuleSet = saveUserRuleSet;

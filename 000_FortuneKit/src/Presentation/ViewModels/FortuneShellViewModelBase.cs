@@ -15,12 +15,10 @@ using CommunityToolkit.Mvvm.Input;
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Startup;
 using FortuneKit.Licensing;
+using FortuneKit.Pdf;
 using FortuneKit.Presentation.Services;
 
 namespace FortuneKit.Presentation.ViewModels;
-
-/// <summary>PDFデザインテーマの選択肢。</summary>
-public sealed record ReportDesignThemeInfo(string Id, string DisplayName);
 
 /// <summary>AIアシスタントの1発言。IsWelcome は最初の案内文。</summary>
 public sealed record ChatMessageItem(bool IsUser, bool IsWelcome, string Text);
@@ -50,8 +48,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         CreateBackupUseCase createBackup,
         RestoreBackupUseCase restoreBackup,
         IPractitionerProfileStore profileStore,
-        ISaveLocationPicker saveLocationPicker,
-        IReadOnlyList<ReportDesignThemeInfo> designThemeOptions)
+        ISaveLocationPicker saveLocationPicker)
     {
         _getLicenseStatus = getLicenseStatus;
         _activateLicense = activateLicense;
@@ -64,7 +61,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
         _profileStore = profileStore;
         AppState = appState;
         SaveLocationPicker = saveLocationPicker;
-        DesignThemeOptions = designThemeOptions;
+        DesignThemeOptions = ReportDesignThemes.All.Select(t => new ReportDesignThemeInfo(t.Id, t.DisplayName)).ToList();
 
         // The backing field is set directly: the derived shell is not built yet, so its
         // OnActivationStateChanged must not run here. The shell applies the state itself.
@@ -240,6 +237,7 @@ public abstract partial class FortuneShellViewModelBase : ObservableObject
 
     // ── PDF（デザイン・保存先）──
 
+    /// <summary>どの版でも選べるPDFデザインテーマ。</summary>
     public IReadOnlyList<ReportDesignThemeInfo> DesignThemeOptions { get; }
 
     /// <summary>PDFのデザインテーマ。null は既定。</summary>

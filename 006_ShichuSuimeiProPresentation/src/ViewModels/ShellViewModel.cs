@@ -118,7 +118,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     [ObservableProperty] private string? _intakeBirthTimeText;
     [ObservableProperty] private string _intakeGenderText = "";
     [ObservableProperty] private string? _intakeBirthPlace;
-    [ObservableProperty] private string? _readingTheme;
+    /// <summary>鑑定テーマ。選択肢（ReadingThemeOptions）の先頭の総合鑑定から始まる。</summary>
+    [ObservableProperty] private string? _readingTheme = "総合鑑定";
     [ObservableProperty] private string _previewText = "";
 
     /// <summary>鑑定文CanvasのTextBoxに紐付く編集バッファ。再鑑定ボタンを押すまで<see cref="LatestReading"/>には反映しない。</summary>

@@ -39,7 +39,9 @@ public sealed class ShellHost : IDisposable
 
     public ShellHost()
     {
-        Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Root, "home")).FullName);
+        // ドキュメントフォルダ（HOME/Documents）があるときだけ GetFolderPath が返すので作っておく。
+        Directory.CreateDirectory(Path.Combine(Root, "home", "Documents"));
+        Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "home"));
         Dialogs = new TestDialogs(Path.Combine(Root, "picked"));
         LearningViewModel.DefaultProgressFilePath = Path.Combine(Root, "learning-progress.json");
         var publicKeyPem = _testKey.ExportSubjectPublicKeyInfoPem();

@@ -20,9 +20,12 @@ public sealed class ShellViewModelTests : IDisposable
     private ShellViewModel Shell => _host.Shell;
 
     /// <summary>顧客を1人DBに入れておく（空のDBだと、引数付きで起動したときのサンプル顧客が出るため）。</summary>
-    private void SeedCustomer(string name, DateOnly birth, string place = "") =>
+    private void SeedCustomer(string name, DateOnly birth, string place = "")
+    {
+        _host.Get<InitializeCustomerStoreUseCase>().ExecuteAsync().GetAwaiter().GetResult();
         _host.Get<CreateCustomerUseCase>().ExecuteAsync(new CreateCustomerRequest(name, "", birth, new TimeOnly(9, 0),
             global::FortuneKit.Domain.Gender.Female, place, "")).GetAwaiter().GetResult();
+    }
 
     [Fact]
     public void Intake_ReadingShowsChartTextAndMonths_BadDateIsReported_OldCalendarConverts()
@@ -125,7 +128,7 @@ public sealed class ShellViewModelTests : IDisposable
 
         Shell.ExportOfficeTextCommand.Execute("rtf");
         Shell.ExportChartJsonCommand.Execute(null);
-        var exports = Path.Combine(_host.Root, "home", "ShichuSuimeiPro", "Exports");
+        var exports = Path.Combine(_host.Root, "home", "Documents", "ShichuSuimeiPro", "Exports");
         Assert.Single(Directory.GetFiles(exports, "*.rtf"));
         Assert.Single(Directory.GetFiles(exports, "*.json"));
 

@@ -1,9 +1,11 @@
 /*
  * Draws the report's charts as SVG text for the PDF: the five-element radar, the luck curve and
  * the relation wheel (in that order, the order the report exporter reads them), and a month's day
- * calendar. They draw what the desktop's WPF controls draw (FiveElementRadar, FortuneCurve,
- * RelationGraph, DayFortuneCalendar) from the same presenter rows and days, with the same sizes,
- * proportions and colours, so the printed charts match the screen.
+ * calendar. The radar, the curve and the calendar draw what the desktop's WPF controls draw
+ * (FiveElementRadar, FortuneCurve, DayFortuneCalendar) from the same presenter rows and days, with
+ * the same sizes, proportions and colours. The wheel draws RelationGraph's relations between the
+ * pillars on the ring of the twelve branches that the report's wheel page describes, with the
+ * current luck cycle and year added outside.
  */
 using System.Globalization;
 using System.Security;
@@ -20,14 +22,12 @@ public static class ChartSvgBuilder
     private const string Muted = "#6B7280";
     private const string Grid = "#E6E8EF";
     private const string Accent = "#4F46E5";
-    private const string AccentSoft = "#C7D2FE";
     private const string Red = "#E0504F";
     private const string Blue = "#3B82C4";
-    private static readonly string[] PillarOrder = ["年", "月", "日", "時"];
 
     /// <summary>[0] 五行レーダー、[1] 大運の運気曲線、[2] 四柱の関係図。</summary>
     public static IReadOnlyList<string> Build(ChartPresenter presenter) =>
-        [Radar(presenter.ElementRows), LuckCurve(presenter.LuckRows), RelationWheel(presenter.PillarLabels, presenter.RelationEdges)];
+        [Radar(presenter.ElementRows), LuckCurve(presenter.LuckRows), RelationWheel(presenter)];
 
     /// <summary>月の日運カレンダー（日曜始まり、各日に吉凶・干支・通変星・空亡）。</summary>
     public static string DayCalendarSvg(IReadOnlyList<AuspiciousDay> days, int year, int month, string voidLabel)
@@ -118,37 +118,74 @@ public static class ChartSvgBuilder
         return Close(svg);
     }
 
-    private static string RelationWheel(IReadOnlyList<LabelValueRow> labels, IReadOnlyList<RelationEdge> edges)
+    /// <summary>
+    /// 十二支の円環。命式の四支を強調し、命式内の関係（RelationGraph と同じ辺）を弦で結ぶ。
+    /// 現在の大運・年運の支は外側に薄く置き、命式との関係を別の色の破線で結ぶ（鑑定書の凡例どおり）。
+    /// </summary>
+    private static string RelationWheel(ChartPresenter presenter)
     {
-        const double width = 480, height = 220, node = 60;
-        var svg = Open(width, height);
-        var baseY = height - 64;
-        var slot = width / 4;
-        double NodeX(int i) => slot * i + slot / 2;
-        foreach (var edge in edges)
+        const double size = 320, center = 160, ring = 108;
+        var svg = Open(size, size);
+        (double X, double Y) At(string branch, double radius)
         {
-            var from = Array.IndexOf(PillarOrder, edge.From);
-            var to = Array.IndexOf(PillarOrder, edge.To);
-            if (from < 0 || to < 0) continue;
-            var color = RelationColor(edge.Category);
-            var top = baseY - node / 2;
-            var midX = (NodeX(from) + NodeX(to)) / 2;
-            var midY = top - (40 + Math.Abs(from - to) * 28);
-            var thin = edge.Category is "冲" or "刑" or "害" or "破";
-            svg.Append($"<path d=\"M {N(NodeX(from))} {N(top)} Q {N(midX)} {N(midY)} {N(NodeX(to))} {N(top)}\" fill=\"none\" stroke=\"{color}\" stroke-width=\"{(thin ? "1.6" : "2.2")}\"{(thin ? " stroke-dasharray=\"4 3\"" : "")}/>");
-            var tagW = 14 + edge.Category.Length * 11;
-            svg.Append($"<rect x=\"{N(midX - tagW / 2)}\" y=\"{N(midY - 9)}\" width=\"{N(tagW)}\" height=\"18\" rx=\"8\" fill=\"#FFFFFF\" stroke=\"{color}\"/>");
-            Text(svg, midX, midY + 4, edge.Category, 11, color, "middle");
+            var angle = -Math.PI / 2 + 2 * Math.PI * Sexagenary.BranchIndex(branch) / 12;
+            return (center + radius * Math.Cos(angle), center + radius * Math.Sin(angle));
         }
-        for (var i = 0; i < 4; i++)
+        void Chord(string from, string to, string color, bool dashed)
         {
-            svg.Append($"<rect x=\"{N(NodeX(i) - node / 2)}\" y=\"{N(baseY - node / 2)}\" width=\"{N(node)}\" height=\"{N(node)}\" rx=\"12\" fill=\"#EEF2FF\" stroke=\"{AccentSoft}\" stroke-width=\"1.4\"/>");
-            Text(svg, NodeX(i), baseY - 10, PillarOrder[i] + "柱", 11, Muted, "middle");
-            Text(svg, NodeX(i), baseY + 16, labels.Count > i ? labels[i].Value : "—", 18, Ink, "middle", bold: true);
+            var (ax, ay) = At(from, ring - 15);
+            var (bx, by) = At(to, ring - 15);
+            var (cx, cy) = ((ax + bx) / 4 + center / 2, (ay + by) / 4 + center / 2);
+            svg.Append($"<path d=\"M {N(ax)} {N(ay)} Q {N(cx)} {N(cy)} {N(bx)} {N(by)}\" fill=\"none\" stroke=\"{color}\" stroke-width=\"{(dashed ? "1.6" : "2.2")}\"{(dashed ? " stroke-dasharray=\"4 3\"" : "")}/>");
         }
-        if (edges.Count == 0) Text(svg, 4, 20, "顕著な干合・支合・冲・刑・害・破はありません", 12, Muted);
+
+        // 命式の四柱（時刻不明の時柱は「—」なので除く）。
+        var natal = presenter.PillarLabels.Where(l => l.Value.Length == 2).Select(l => (l.Label, Stem: l.Value[..1], Branch: l.Value[1..])).ToList();
+        string? BranchOf(string label) => natal.FirstOrDefault(n => n.Label == label).Branch;
+        svg.Append($"<circle cx=\"{N(center)}\" cy=\"{N(center)}\" r=\"{N(ring)}\" fill=\"none\" stroke=\"{Grid}\"/>");
+        foreach (var edge in presenter.RelationEdges)
+        {
+            if (BranchOf(edge.From) is not { } a || BranchOf(edge.To) is not { } b || a == b) continue;
+            Chord(a, b, WheelColor(edge.Category), dashed: false);
+        }
+        var luck = presenter.LuckRows.FirstOrDefault(l => l.IsCurrent)?.Kanji;
+        var annual = presenter.AnnualRows.FirstOrDefault(a => a.IsCurrent)?.Kanji;
+        foreach (var (kanji, color, period) in new[] { (luck, Accent, "大運"), (annual, "#D8943B", "流年") })
+        {
+            if (kanji is not { Length: 2 }) continue;
+            var branch = kanji[1..];
+            foreach (var hit in StemBranchRelations.DetectAgainst(natal, period, kanji[..1], branch))
+            {
+                if (BranchOf(hit.Members.Split('×')[^1]) is { } target && target != branch) Chord(branch, target, color, dashed: true);
+            }
+            var (ox, oy) = At(branch, ring + 34);
+            svg.Append($"<circle cx=\"{N(ox)}\" cy=\"{N(oy)}\" r=\"14\" fill=\"{color}\" fill-opacity=\"0.12\" stroke=\"{color}\" stroke-opacity=\"0.6\"/>");
+            Text(svg, ox, oy - 2, period == "大運" ? "大運" : "年運", 7.5, color, "middle");
+            Text(svg, ox, oy + 9, kanji, 9, color, "middle");
+        }
+        foreach (var branch in Sexagenary.Branches)
+        {
+            var (x, y) = At(branch, ring);
+            var pillars = natal.Where(n => n.Branch == branch).Select(n => n.Label).ToList();
+            var isNatal = pillars.Count > 0;
+            svg.Append($"<circle cx=\"{N(x)}\" cy=\"{N(y)}\" r=\"15\" fill=\"{(isNatal ? "#EEF2FF" : "#FFFFFF")}\" stroke=\"{(isNatal ? Accent : Grid)}\" stroke-width=\"{(isNatal ? "2.2" : "1")}\"/>");
+            Text(svg, x, y + 5, branch, 14, isNatal ? Ink : Muted, "middle", bold: isNatal);
+            if (isNatal)
+            {
+                var (lx, ly) = At(branch, ring - 30);
+                Text(svg, lx, ly + 4, string.Join("・", pillars), 10, Accent, "middle");
+            }
+        }
+        if (presenter.RelationEdges.Count == 0) Text(svg, 4, 14, "顕著な干合・支合・冲・刑・害・破はありません", 10, Muted);
         return Close(svg);
     }
+
+    /// <summary>相関図の凡例の色（結びつき・冲・刑害破）。</summary>
+    private static string WheelColor(string category) =>
+        category.Contains('冲') ? Red
+        : category.Contains('合') || category.Contains('会') ? "#22A06B"
+        : category is "刑" or "害" or "破" ? "#8A8F98"
+        : Muted;
 
     private static string ElementColor(string element) => element switch
     {
@@ -157,16 +194,6 @@ public static class ChartSvgBuilder
         "土" => "#D8943B",
         "金" => "#8A8F98",
         "水" => Blue,
-        _ => Muted,
-    };
-
-    private static string RelationColor(string category) => category switch
-    {
-        "干合" or "支合" or "三合" or "方合" => "#22A06B",
-        "冲" => Red,
-        "刑" => "#D8943B",
-        "害" => "#9333EA",
-        "破" => Blue,
         _ => Muted,
     };
 

@@ -185,12 +185,21 @@ public sealed class ShellViewModelTests : IDisposable
         Shell.ThemeLifeMap.OpenYearCommand.Execute(Shell.ThemeLifeMap.Rows.Single(r => r.Theme == ThemeKind.Career).Cells[3]);
         Assert.Equal((AppScreen.ThemeCareer, year), (Shell.SelectedScreen, Shell.ThemeCareer.SelectedBar!.Year));
 
+        Shell.LiveCockpit.StartTimerCommand.Execute(null);
+        Thread.Sleep(1100);
+        Shell.LiveCockpit.Tick();
+        Assert.Equal("00:01", Shell.LiveCockpit.ElapsedLabel);
         Shell.LiveCockpit.NoteText = "転職の相談";
         Shell.LiveCockpit.SaveNoteToHistoryCommand.Execute(null);
         Assert.Single(Shell.LiveCockpit.NoteHistory);
 
         Shell.MailReadingPack.GenerateDraftCommand.Execute(null);
         Assert.NotEmpty(Shell.MailReadingPack.DraftText);
+        Shell.MailReadingPack.GreetingTemplate = "{customerName}様、こんにちは。";
+        Shell.MailReadingPack.SaveTemplatesCommand.Execute(null);
+        Assert.Equal("{customerName}様、こんにちは。", _host.Get<IMailTemplateStore>().Load().Greeting);
+        Shell.MailReadingPack.ExportPdfCommand.Execute(null);
+        Assert.True(File.Exists(Shell.MailReadingPack.Status.Split('\n')[^1]), Shell.MailReadingPack.Status);
 
         var first = Shell.ReportStudio.ActiveChapters[1].Key;
         Shell.ReportStudio.MoveChapterDownCommand.Execute(Shell.ReportStudio.ActiveChapters[1]);

@@ -8,14 +8,15 @@ public interface IPrepSheetPdfExporter
     PrepSheetPdfResult Export(PrepSheetPdfRequest request);
 }
 
-/// <summary>予約一件分の準備シートの中身（顧客の命式の要点・前回の鑑定・最新の覚え書き）。</summary>
+/// <summary>予約一件分の準備シートの中身（時刻・顧客・相談テーマ・命式の要点・前回の鑑定・最新の覚え書き・注意書き）。</summary>
 public sealed record PrepSheetEntry(
-    FortuneKit.Application.Practice.AppointmentDto Appointment,
+    string TimeText,
     string CustomerName,
-    bool CustomerMatched,
+    string Theme,
     IReadOnlyList<string> ChartLines,
-    string? LastSession,
-    string? LatestNote);
+    string LastSession,
+    string LatestNote,
+    string? Warning);
 
 /// <summary>一日分の鑑定準備シートの依頼。</summary>
 public sealed record PrepSheetPdfRequest(DateOnly TargetDate, IReadOnlyList<PrepSheetEntry> Entries, string OutputDirectory);

@@ -80,19 +80,22 @@ internal static class Fonts
         var primary = Face(s.Family, s.Weight);
         var runs = new List<(string, SKFont)>();
         var run = new StringBuilder();
-        SKTypeface? current = null;
+        SKFont? current = null;
         foreach (var rune in text.EnumerateRunes())
         {
-            var face = FaceFor(primary, s, rune.Value);
-            if (current is not null && face != current)
+            var font = Font(FaceFor(primary, s, rune.Value), s);
+            // A thickened face is written as drawn glyphs, but its blank glyphs as a second copy of the
+            // whole embedded font file; blanks look the same unthickened.
+            if (font.Embolden && Rune.IsWhiteSpace(rune)) font = Font(font.Typeface, s with { Weight = 400 });
+            if (current is not null && font != current)
             {
-                runs.Add((run.ToString(), Font(current, s)));
+                runs.Add((run.ToString(), current));
                 run.Clear();
             }
-            current = face;
+            current = font;
             run.Append(rune.ToString());
         }
-        if (current is not null) runs.Add((run.ToString(), Font(current, s)));
+        if (current is not null) runs.Add((run.ToString(), current));
         return runs;
     }
 

@@ -1324,7 +1324,7 @@ public partial class App : System.Windows.Application
             var targetChart = engine.Calculate(
                 new BirthProfile(targetCustomer.DisplayName, targetCustomer.BirthDate, targetCustomer.BirthTime, targetCustomer.Gender),
                 FollowUpDetector.DefaultProfile,
-                yearFortuneBaseYear: today.Year);
+                baseYear: today.Year);
             var snapshot = LiveCockpitSnapshotBuilder.Build(engine, targetChart, today);
             var perCustomerEvents = events
                 .Where(ev => ev.CustomerId == targetCustomer.CustomerId)

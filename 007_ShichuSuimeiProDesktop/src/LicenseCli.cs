@@ -5,6 +5,7 @@
  * code, and GenerateBatch binds to none. Every message goes through Log, which prints it and also
  * appends it to a file in the temp folder.
  */
+using System.IO;
 using System.Security.Cryptography;
 using System.Text.Json;
 using FortuneKit.Licensing;

@@ -4,6 +4,7 @@
  * and environment variables can override the database folder and key before profile-based defaults
  * apply.
  */
+using System.IO;
 using FortuneKit.Data.Sqlite;
 using FortuneKit.LocalAi;
 using FortuneKit.Security;

@@ -39,9 +39,11 @@ public sealed class SnsCardImageExporter : ISnsCardImageExporter
         return new SnsCardExportResult(path, width, height, info.Length);
     }
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Writes seven cards, one for each day from the request's date; the file names differ by date.
+    /// </summary>
     public IReadOnlyList<SnsCardExportResult> ExportWeek(SnsCardExportRequest request)
-        => [Export(request)];
+        => Enumerable.Range(0, 7).Select(day => Export(request with { Date = request.Date.AddDays(day) })).ToList();
 
     /// <summary>
     /// Only Vertical1080x1920 gives the tall size; every other value produces 1080 by 1080.

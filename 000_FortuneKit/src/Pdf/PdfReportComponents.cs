@@ -202,7 +202,7 @@ public static class PdfReportComponents
         });
     }
 
-    /// <summary>表紙：題・印の一字・副題・お名前・テーマと流派・ロゴ（あれば）・屋号。</summary>
+    /// <summary>表紙：題・印の一字・副題・お名前（敬称付きで渡されたら足さない）・テーマと流派・ロゴ（あれば）・屋号。</summary>
     public static void AddClassicCoverPage(
         IDocumentContainer container,
         PdfReportContext ctx,
@@ -222,7 +222,7 @@ public static class PdfReportComponents
                 column.Item().PaddingTop(36).AlignCenter().Width(120).Height(120).Border(2).BorderColor(p.Enji)
                     .AlignMiddle().AlignCenter().Text(content.Line2).FontSize(64).Bold().FontColor(p.Enji);
                 column.Item().PaddingTop(36).AlignCenter().Text(content.Subtitle).FontSize(15).SemiBold().FontColor(p.Navy);
-                column.Item().PaddingTop(28).AlignCenter().Text($"{customerName}　様").FontSize(22).Bold().FontColor(p.Navy);
+                column.Item().PaddingTop(28).AlignCenter().Text(customerName.EndsWith('様') ? customerName : $"{customerName}　様").FontSize(22).Bold().FontColor(p.Navy);
                 column.Item().PaddingTop(8).AlignCenter().Width(260).LineHorizontal(0.8f).LineColor(p.Gold);
                 column.Item().PaddingTop(24).AlignCenter().Width(320).Table(table =>
                 {

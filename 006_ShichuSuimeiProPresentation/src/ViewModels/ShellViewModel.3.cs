@@ -384,7 +384,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             PreviewPages.Clear();
             foreach (var p in pages) PreviewPages.Add(p);
             // Falls back to "既定" when the selected theme id is not among the options.
-            var themeLabel = DesignThemeOptions.FirstOrDefault(t => t.Id == SelectedDesignThemeId)?.DisplayName ?? "既定";
+            var themeLabel = PdfDesignThemeOptions.FirstOrDefault(t => t.Id == SelectedDesignThemeId)?.DisplayName ?? "既定";
             PreviewStatus = $"全{pages.Count}ページ ／ デザイン: {themeLabel}（出力と同じ実ページ）";
         }
         catch (Exception ex)

@@ -332,6 +332,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         LoadCustomers();
         LoadPractice();
         ApplyTrialRestrictions();
+        // 製品版は入力欄が空で始まるため、命式がなければ先頭の顧客を選んで命式を作る（画面で選ぶのと同じ）。
+        if (LastChart is null && Customers.Count > 0) SelectedCustomer = Customers[0];
         ApplyStartupRoute();
     }
 

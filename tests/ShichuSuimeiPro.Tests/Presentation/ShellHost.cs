@@ -109,9 +109,14 @@ public sealed class ShellHost : IDisposable
     /// <summary>このテストの鍵で署名した認証キー（どのPCでも通る）を、認証画面から入れる。</summary>
     public void Activate()
     {
-        Shell.ActivationKeyInput = Get<ILicenseService>().IssueToken("TEST-LICENSE", [], _testKey, "test").Compact;
+        Shell.ActivationKeyInput = TestToken();
         Shell.ActivateCommand.Execute(null);
     }
+
+    /// <summary>起動前に認証済みにしておく（ShellViewModel を組む前に license.token を保存する）。</summary>
+    public void ActivateBeforeStart() => Assert.True(Get<ILicenseManager>().Activate(TestToken()).IsActivated);
+
+    private string TestToken() => Get<ILicenseService>().IssueToken("TEST-LICENSE", [], _testKey, "test").Compact;
 
     /// <summary>鑑定を実行して結果を待つ。</summary>
     public void Read(string name, string birth, string time = "10:30", string gender = "男", string place = "")

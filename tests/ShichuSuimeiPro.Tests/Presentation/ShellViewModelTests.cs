@@ -1,8 +1,10 @@
 using FortuneKit.Application.Customers;
+using FortuneKit.Application.Operations;
 using FortuneKit.Licensing;
 using ShichuSuimeiPro.Application.Operations;
 using ShichuSuimeiPro.Application.RuleSets;
 using ShichuSuimeiPro.Core.Domain;
+using ShichuSuimeiPro.Core.Services;
 using ShichuSuimeiPro.Presentation.Models;
 using ShichuSuimeiPro.Presentation.Navigation;
 using ShichuSuimeiPro.Presentation.ViewModels;
@@ -47,6 +49,20 @@ public sealed class ShellViewModelTests : IDisposable
         Shell.ConvertOldToGregorianCommand.Execute(null);
         Assert.Equal("1985/02/20", Shell.IntakeBirthDateText);
         Assert.False(Shell.IsChartStale);
+    }
+
+    /// <summary>製品版の起動：入力欄は空でも、先頭の顧客（空のDBなら引数付き起動のサンプル）で命式ができ、万年暦PDFがそれから書ける。</summary>
+    [Fact]
+    public void LicensedStart_HasChartAtOnce_CalendarPdfWritesFromIt()
+    {
+        _host.ActivateBeforeStart();
+
+        Assert.False(Shell.IsTrial);
+        Assert.Same(Shell.Customers[0], Shell.SelectedCustomer);
+        Assert.Equal(Shell.Customers[0].DisplayName, Shell.LastChart!.Input.DisplayName);
+        var result = new ShichuSuimeiPro.Pdf.PerpetualCalendarPdfExporter(_host.Get<ISolarTermProvider>())
+            .Export(new PerpetualCalendarPdfRequest(2027, _host.Root, Shell.LastChart, _host.Get<IPractitionerProfileStore>().Load()));
+        Assert.True(new FileInfo(result.OutputPath).Length > 0);
     }
 
     [Fact]
@@ -109,6 +125,10 @@ public sealed class ShellViewModelTests : IDisposable
         Shell.ExecuteCompatibilityCommand.Execute(null);
         Assert.NotEmpty(Shell.LastCompatibility!.Scores);
         Assert.Equal(AppScreen.Compatibility, Shell.SelectedScreen);
+        Shell.ExportPdfReportCommand.ExecuteAsync("compatibility").GetAwaiter().GetResult();
+        var cover = ShichuSuimeiPro.Tests.Pdf.PdfText.Pages(Directory.GetFiles(_host.Dialogs.Folder, "*.pdf").Single())[0];
+        Assert.Contains($"本人 太郎様＆{Shell.Customers[0].DisplayName}様\n", cover);
+        Assert.DoesNotContain("様 様", cover);
 
         foreach (var member in Shell.GroupMembers) member.IsSelected = true;
         Shell.ComputeGroupCompatibilityCommand.Execute(null);
@@ -123,8 +143,10 @@ public sealed class ShellViewModelTests : IDisposable
 
         Shell.ExportPdfReportCommand.ExecuteAsync("summary").GetAwaiter().GetResult();
         Assert.Single(Directory.GetFiles(_host.Dialogs.Folder, "*.pdf"));
+        Shell.SelectedDesignThemeId = "konjo-brass";
         Shell.RefreshPreviewCommand.ExecuteAsync("annual").GetAwaiter().GetResult();
         Assert.NotEmpty(Shell.PreviewPages);
+        Assert.Contains("デザイン: 紺青ブラス", Shell.PreviewStatus);
 
         Shell.ExportOfficeTextCommand.Execute("rtf");
         Shell.ExportChartJsonCommand.Execute(null);

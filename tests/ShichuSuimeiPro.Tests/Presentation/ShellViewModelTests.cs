@@ -60,6 +60,7 @@ public sealed class ShellViewModelTests : IDisposable
         Assert.False(Shell.IsTrial);
         Assert.Same(Shell.Customers[0], Shell.SelectedCustomer);
         Assert.Equal(Shell.Customers[0].DisplayName, Shell.LastChart!.Input.DisplayName);
+        Assert.NotEmpty(Shell.PreviewText);
         var result = new ShichuSuimeiPro.Pdf.PerpetualCalendarPdfExporter(_host.Get<ISolarTermProvider>())
             .Export(new PerpetualCalendarPdfRequest(2027, _host.Root, Shell.LastChart, _host.Get<IPractitionerProfileStore>().Load()));
         Assert.True(new FileInfo(result.OutputPath).Length > 0);

@@ -62,8 +62,8 @@ internal static class ShichuAppPlatform
             string.IsNullOrWhiteSpace(dataDir) ? Path.Combine(LocalAppDataRoot, "Data") : dataDir.Trim(),
             "shichu-suimei-pro.db");
         var envKey = Environment.GetEnvironmentVariable("SHICHU_PRO_DB_KEY");
-        // The key follows the same rule: a non-blank variable wins, and otherwise a key is derived
-        // from the profile.
+        // The key follows the same rule: a non-blank variable wins, and otherwise the profile's own
+        // random key is used.
         var effectiveKey = !string.IsNullOrWhiteSpace(envKey)
             ? envKey.Trim()
             : DeriveLocalDevelopmentKey();
@@ -72,11 +72,16 @@ internal static class ShichuAppPlatform
 
     private static string DeriveLocalDevelopmentKey()
     {
-        // Example: user U on machine M hashes the UTF-8 bytes of U|M|ShichuSuimeiPro with SHA-256
-        // and gets 64 hex characters, so the same user on the same machine always gets the same
-        // key.
-        var seed = $"{Environment.UserName}|{Environment.MachineName}|ShichuSuimeiPro";
-        return Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(seed)));
+        // 32 random bytes as 64 hex characters, made on first use and kept in db.key under the
+        // profile's folder (readable by the user only), so the same user on the same machine always
+        // gets the same key and nobody can recompute it from the user and machine names.
+        var keyPath = Path.Combine(LocalAppDataRoot, "db.key");
+        if (File.Exists(keyPath)) return File.ReadAllText(keyPath).Trim();
+        Directory.CreateDirectory(LocalAppDataRoot);
+        var key = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
+        File.WriteAllText(keyPath, key);
+        if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(keyPath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        return key;
     }
 
     /// <summary>

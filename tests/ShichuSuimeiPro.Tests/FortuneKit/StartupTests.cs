@@ -1,6 +1,7 @@
 using FortuneKit.Application.Operations;
 using FortuneKit.Application.Startup;
 using FortuneKit.Diagnostics;
+using ShichuSuimeiPro.Desktop;
 
 namespace ShichuSuimeiPro.Tests.FortuneKit;
 
@@ -31,6 +32,33 @@ public class StartupTests
         Assert.Equal(mine, new JsonPractitionerProfileStore(Path.Combine(host.Root, "practitioner-profile.json"), FortuneKitHost.DefaultProfile).Load());
         File.WriteAllText(Path.Combine(host.Root, "practitioner-profile.json"), "{ broken");
         Assert.Equal(FortuneKitHost.DefaultProfile, profiles.Load());
+    }
+
+    /// <summary>The desktop's database options: without SHICHU_PRO_DB_KEY each profile keeps its own key, not one
+    /// that the user and machine names give.</summary>
+    [Fact]
+    public void Database_key_is_kept_per_profile_and_differs_between_profiles()
+    {
+        var saved = (Environment.GetEnvironmentVariable("XDG_DATA_HOME"), Environment.GetEnvironmentVariable("SHICHU_PRO_DB_KEY"));
+        string KeyIn(string profile)
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(profile).FullName);
+            return ShichuAppPlatform.CreateDataOptions().Key;
+        }
+        try
+        {
+            Environment.SetEnvironmentVariable("SHICHU_PRO_DB_KEY", null);
+            var root = Path.Combine(Path.GetTempPath(), "profiles-" + Guid.NewGuid().ToString("N"));
+            var first = KeyIn(Path.Combine(root, "a"));
+            Assert.Equal(first, KeyIn(Path.Combine(root, "a")));
+            Assert.NotEqual(first, KeyIn(Path.Combine(root, "b")));
+            Directory.Delete(root, recursive: true);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", saved.Item1);
+            Environment.SetEnvironmentVariable("SHICHU_PRO_DB_KEY", saved.Item2);
+        }
     }
 
     private sealed class FixedProbe(long memoryGiB, int cores) : IEnvironmentProbe

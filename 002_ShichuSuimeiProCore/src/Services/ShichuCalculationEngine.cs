@@ -72,7 +72,7 @@ public sealed class ShichuCalculationEngine : IShichuCalculationEngine
             // boundaries were judged at 12:00 local.
             warnings.Add("出生時刻未入力のため、時柱は未計算です。節入り判定は正午を参考にしています。");
         }
-        AddBoundaryWarnings(profile, effective, calc, previous, warnings);
+        AddBoundaryWarnings(profile, effective, calc, previous, next, warnings);
 
         // Clamped at zero, so a term starting later on the birth day still counts as day 0. The
         // same count weights the hidden stems of all four branches.
@@ -537,12 +537,15 @@ public sealed class ShichuCalculationEngine : IShichuCalculationEngine
         return rows;
     }
 
-    private static void AddBoundaryWarnings(BirthProfile profile, DateTime effective, CalculationProfile calc, SetsuTerm previousTerm, List<string> warnings)
+    private static void AddBoundaryWarnings(BirthProfile profile, DateTime effective, CalculationProfile calc, SetsuTerm previousTerm, SetsuTerm nextTerm, List<string> warnings)
     {
-        // Checks only the distance from the previous term's start, taken from the corrected time.
-        if (Math.Abs((effective - previousTerm.StartJst).TotalDays) <= 1.0)
+        // Checks the distance from the previous and to the next term's start, taken from the
+        // corrected time.
+        var nearTerm = Math.Abs((effective - previousTerm.StartJst).TotalDays) <= 1.0 ? previousTerm
+            : (nextTerm.StartJst - effective).TotalDays <= 1.0 ? nextTerm : null;
+        if (nearTerm is not null)
         {
-            warnings.Add("節入り（" + previousTerm.TermName + "）境界の±1日以内です。出生時刻と万年暦の確認を推奨します。");
+            warnings.Add("節入り（" + nearTerm.TermName + "）境界の±1日以内です。出生時刻と万年暦の確認を推奨します。");
         }
         if (profile.BirthTime is null)
         {

@@ -375,8 +375,7 @@ public static class ThemeScoreCalculator
         var aAdjust = a.Level == LevelAdjust;
         var bAdjust = b.Level == LevelAdjust;
 
-        // Only the case where both sides are adjust yields LevelAdjust; both reason texts are
-        // embedded in the text.
+        // When both sides are adjust, both reason texts are embedded in the text.
         if (aAdjust && bAdjust)
         {
             return new ThemeYearScore(
@@ -389,13 +388,13 @@ public static class ThemeScoreCalculator
 
         // Both-adjust has returned already, so the sum is at least -1. Example: A adjust (-1) and
         // B level 2 gives 1, so LevelRising; A adjust and B level 1 gives 0, so LevelNormal; one
-        // side adjust with the other at 0 gives -1, which also maps to LevelRising.
+        // side adjust with the other at 0 gives -1, so LevelAdjust.
         var aAs = aAdjust ? -1 : a.Level;
         var bAs = bAdjust ? -1 : b.Level;
         var sum = aAs + bAs;
         var mergedLevel = sum switch
         {
-            -1 => LevelRising,
+            -1 => LevelAdjust,
             0 => LevelNormal,
             1 => LevelRising,
             _ => LevelStrong,

@@ -28,6 +28,13 @@ public class ThemeScoreAndStoreTests
             Assert.Equal(expected, overall.Level);
         }
         Assert.Throws<ArgumentException>(() => ThemeScoreCalculator.BuildProfile(chart, ThemeKind.Overall));
+
+        // In 2033 花子 is at 整える and 太郎 at 平常 in love and marriage: the pair's row is 整える, not そわそわ.
+        var taro = AppServices.Chart(AppServices.Taro);
+        var overlap = ThemeScoreCalculator.ComputeCompatibilityOverlap(chart, engine.BuildAnnualFortuneRange(chart, 2026, 10), "花子",
+            taro, engine.BuildAnnualFortuneRange(taro, 2026, 10), "太郎").Single(s => s.Year == 2033);
+        Assert.Contains("花子様の側に負荷が寄りやすい年です", overlap.ReasonText);
+        Assert.Equal(ThemeScoreCalculator.LevelAdjust, overlap.Level);
     }
 
     [Fact]

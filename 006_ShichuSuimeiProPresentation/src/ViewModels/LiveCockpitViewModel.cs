@@ -158,13 +158,16 @@ public sealed partial class LiveCockpitViewModel : ObservableObject
         {
             return;
         }
-        // Store failures are ignored here, so the on-screen clearing below still runs.
+        // A store failure is reported and leaves the history on screen, since the notes are still
+        // stored.
         try
         {
             _noteStore.DeleteAll(customerId);
         }
-        catch
+        catch (Exception ex)
         {
+            NoteStatus = "鑑定メモ履歴の削除に失敗しました: " + ex.Message;
+            return;
         }
         // The display is cleared only when the deleted customer is the one currently shown.
         if (string.Equals(_customerId, customerId, StringComparison.Ordinal))

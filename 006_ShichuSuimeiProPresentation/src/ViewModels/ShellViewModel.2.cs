@@ -324,7 +324,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         }
         // The result is written into the birth-date text in yyyy/MM/dd form, the same form the
         // status message shows.
-        IntakeBirthDateText = converted.Value.ToString("yyyy/MM/dd");
+        IntakeBirthDateText = converted.Value.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
         OldCalConvertStatus = $"旧暦{y}年{(OldCalInputIsLeap ? "閏" : "")}{m}月{d}日 → 新暦 {converted.Value:yyyy/MM/dd} を生年月日に反映しました。";
         StatusMessage = "旧暦から新暦へ変換しました。";
     }

@@ -274,7 +274,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
                 try
                 {
                     await _createReadingSession.ExecuteAsync(new CreateReadingSessionRequest(
-                        SelectedCustomer.CustomerId, SelectedRuleSetId, ReadingTheme, "", "", "", "", ""));
+                        SelectedCustomer.CustomerId, ruleSetId, theme, "", "", "", "", ""));
                 }
                 catch { /* セッション永続化失敗は鑑定本体の表示を妨げない */ }
             }

@@ -310,7 +310,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
 
         IntakeDisplayName = customer.DisplayName;
         // The slash date pattern is the same as the first pattern TryParseDate accepts.
-        IntakeBirthDateText = customer.BirthDate.ToString("yyyy/MM/dd");
+        IntakeBirthDateText = customer.BirthDate.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
         // A customer without a birth time gets an empty time field.
         IntakeBirthTimeText = customer.BirthTime?.ToString("HH:mm") ?? "";
         IntakeGenderText = customer.GenderLabel;

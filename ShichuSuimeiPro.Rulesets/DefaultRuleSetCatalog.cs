@@ -61,9 +61,9 @@ public sealed class DefaultRuleSetCatalog : IRuleSetCatalog
     /// </summary>
     private RuleSetDescriptor ApplyUserOverride(RuleSetDescriptor descriptor)
     {
-        // This literal must equal JsonUserRuleSetStore.RuleSetId and the id of the last entry
-        // below, or saved profiles would never be applied.
-        if (descriptor.RuleSetId != "USER_DEFINED") return descriptor;
+        // JsonUserRuleSetStore.RuleSetId must equal the id of the last entry below, or saved
+        // profiles would never be applied.
+        if (descriptor.RuleSetId != JsonUserRuleSetStore.RuleSetId) return descriptor;
         // The store is read on every call; a missing store and a store that returns null both
         // yield null here.
         var saved = _userStore?.Load();

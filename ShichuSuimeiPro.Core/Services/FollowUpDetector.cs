@@ -24,7 +24,7 @@ public static class FollowUpKinds
 /// <summary>顧客ごとの声掛け候補日。</summary>
 public sealed record FollowUpEvent(string CustomerId, string CustomerName, DateOnly Date, string Kind, string Title, string Detail);
 
-/// <summary>顧客ごとの「声掛け候補日」（§54 CRM第1層）。今日から指定月数以内に起きる転機日と、
+/// <summary>顧客ごとの「声掛け候補日」。今日から指定月数以内に起きる転機日と、
 /// 次の誕生日を抽出する。</summary>
 public static class FollowUpDetector
 {

@@ -335,7 +335,7 @@ public sealed class ShichuCalculationEngine : IShichuCalculationEngine
     private static double EquationOfTimeMinutes(int dayOfYear)
     {
         // The angle is zero at day 81. There the result is 9.87·0 − 7.53·1 − 0 = −7.53 minutes.
-        var radians = 6.283185307179586 * (dayOfYear - 81) / 364.0;
+        var radians = 2 * Math.PI * (dayOfYear - 81) / 364.0;
         return 9.87 * Math.Sin(2 * radians) - 7.53 * Math.Cos(radians) - 1.5 * Math.Sin(radians);
     }
 

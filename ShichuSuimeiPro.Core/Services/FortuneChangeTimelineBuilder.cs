@@ -19,7 +19,7 @@ public static class FortuneChangeTimelineBuilder
             return list;
         }
 
-        var void1 = chart.Profile.VoidLabel;
+        var voidLabel = chart.Profile.VoidLabel;
         // Rows start one year before fromDate. For a window inside 2025 this asks for 0 + 3 = 3
         // years, starting with 2024.
         var yearSpan = Math.Max(1, toDate.Year - fromDate.Year + 3);
@@ -40,7 +40,7 @@ public static class FortuneChangeTimelineBuilder
                 if (prev != null && prev.IsVoidYear != year.IsVoidYear)
                 {
                     list.Add(new ChangeEvent(switchDate, "空亡",
-                        year.IsVoidYear ? $"年運が{void1}に入る" : $"年運の{void1}が明ける",
+                        year.IsVoidYear ? $"年運が{voidLabel}に入る" : $"年運の{voidLabel}が明ける",
                         year.IsVoidYear ? "現状維持・整理・学びに向く期間の始まり" : "新しいことを動かしやすい時期への切り替わり"));
                 }
             }

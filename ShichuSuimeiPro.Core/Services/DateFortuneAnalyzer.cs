@@ -26,7 +26,7 @@ public static class DateFortuneAnalyzer
 
         bool hasRel(Func<RelationHit, bool> pred) => hits.Any(pred);
         bool clash = hasRel(h => h.Category == "天剋地冲");
-        bool fuuIn = hasRel(h => h.Category == "伏吟");
+        bool fukugin = hasRel(h => h.Category == "伏吟");
         bool plainChong = hasRel(h => h.Category == "冲");
         bool combine = hasRel(h => h.Category is "干合" or "支合" or "三合");
         bool punish = hasRel(h => h.Category is "刑" or "害" or "破");
@@ -40,7 +40,7 @@ public static class DateFortuneAnalyzer
         // A heavy clash replaces a plain clash rather than adding to it, so a day with both loses
         // 3 points, not 5.
         if (clash) score -= 3; else if (plainChong) score -= 2;
-        if (fuuIn) score -= 1;
+        if (fukugin) score -= 1;
         if (punish) score -= 1;
         if (unfavorable) { score--; reasons.Add($"忌神（{dayElement}）が巡る日"); }
         if (isVoid) { score -= 2; reasons.Add($"{chart.Profile.VoidLabel}の日"); }
@@ -55,7 +55,7 @@ public static class DateFortuneAnalyzer
             : isVoid ? $"{chart.Profile.VoidLabel}の日。新規より整理・見送りに向きます"
             : plainChong ? "変動の日。環境が動きやすく、大事は慎重に"
             : combine && score >= 2 ? "縁・好機の日。人と会う・始めるのに向きます"
-            : fuuIn ? "停滞・繰り返しの日。流れに逆らわず整えるのが吉"
+            : fukugin ? "停滞・繰り返しの日。流れに逆らわず整えるのが吉"
             : punish ? "摩擦に注意の日。足元を固めて進めましょう"
             : favorable ? "追い風の日。用神の気が後押しします"
             : "穏やかな日。平常どおり進められます";

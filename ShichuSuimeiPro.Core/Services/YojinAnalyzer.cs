@@ -111,14 +111,13 @@ public static class YojinAnalyzer
         }
         else
         {
-            string primaryGod = choko;
             // Any other label ends up here, and only the entry's first stem sets primary.
             // favorable is four steps on, the same offset that gives seal.
             string cho = Sexagenary.StemElement(choko.Substring(0, 1));
             primary = cho;
             favorable = elements[(Array.IndexOf(elements, cho) + 4) % 5];
             supplement = elementScores.Where(kv => kv.Key != primary && kv.Key != favorable).OrderByDescending(kv => kv.Value).First().Key;
-            reason = $"中和に近いため調候（{primaryGod}）を優先し、{cho}を整える方針とする";
+            reason = $"中和に近いため調候（{choko}）を優先し、{cho}を整える方針とする";
         }
         }
 

@@ -105,10 +105,10 @@ public static class StemBranchRelations
         foreach (var (natalLabel, stem, branch) in natal)
         {
             // A target labelled 流年 and a natal label X give "流年×X".
-            var Members = $"{label}×{natalLabel}";
+            var members = $"{label}×{natalLabel}";
             if (stem == targetStem && branch == targetBranch)
             {
-                hits.Add(new RelationHit("伏吟", $"{stem}{branch}伏吟", Members, "命式と同じ干支が重なる。停滞・繰り返し・内向きのテーマ"));
+                hits.Add(new RelationHit("伏吟", $"{stem}{branch}伏吟", members, "命式と同じ干支が重なる。停滞・繰り返し・内向きのテーマ"));
                 // An identical pillar yields only 伏吟; continue skips the stem, 天剋地冲 and branch
                 // checks for that pillar.
                 continue;
@@ -116,17 +116,17 @@ public static class StemBranchRelations
             var stemC = StemCombinations.FirstOrDefault(x => (x.A == stem && x.B == targetStem) || (x.B == stem && x.A == targetStem));
             if (stemC.A is not null)
             {
-                hits.Add(new RelationHit("干合", $"{stemC.A}{stemC.B}干合", Members, $"化気: {stemC.Element}。結び付き・縁の強まり"));
+                hits.Add(new RelationHit("干合", $"{stemC.A}{stemC.B}干合", members, $"化気: {stemC.Element}。結び付き・縁の強まり"));
             }
             // 干が剋し合い、かつ支が冲するときは天剋地冲
             if (IsStemSevenKill(stem, targetStem) && IsClash(branch, targetBranch))
             {
                 hits.Add(new RelationHit("天剋地冲", $"{stem}{branch}×{targetStem}{targetBranch}",
-                    Members, "干が相剋・支が冲する反吟。最も強い変動・刷新の節目"));
+                    members, "干が相剋・支が冲する反吟。最も強い変動・刷新の節目"));
             }
             // Branch relations are still added after a 干合 or 天剋地冲 hit, so one pillar can produce
             // several entries.
-            AddPairRelation(hits, Members, branch, targetBranch);
+            AddPairRelation(hits, members, branch, targetBranch);
         }
         return hits;
     }
@@ -214,8 +214,8 @@ public static class StemBranchRelations
         for (var i = 0; i < pillars.Count; i++)
         for (var j = i + 1; j < pillars.Count; j++)
         {
-            var Members = $"{pillars[i].Label}×{pillars[j].Label}";
-            AddPairRelation(hits, Members, pillars[i].Branch, pillars[j].Branch);
+            var members = $"{pillars[i].Label}×{pillars[j].Label}";
+            AddPairRelation(hits, members, pillars[i].Branch, pillars[j].Branch);
         }
     }
 
@@ -223,34 +223,34 @@ public static class StemBranchRelations
     /// Each category is tested on its own, so one pair can add several hits. For example, 丑 and 未
     /// give both 冲 and 刑, and 巳 and 申 give 支合, 刑 and 破.
     /// </summary>
-    private static void AddPairRelation(List<RelationHit> hits, string Members, string b1, string b2)
+    private static void AddPairRelation(List<RelationHit> hits, string members, string b1, string b2)
     {
         var combination = BranchCombinations.FirstOrDefault(x => (x.A == b1 && x.B == b2) || (x.B == b1 && x.A == b2));
         if (combination.A is not null)
         {
-            hits.Add(new RelationHit("支合", $"{combination.A}{combination.B}支合", Members, $"化気: {combination.Element}"));
+            hits.Add(new RelationHit("支合", $"{combination.A}{combination.B}支合", members, $"化気: {combination.Element}"));
         }
         if (Clashes.Any(x => (x.A == b1 && x.B == b2) || (x.B == b1 && x.A == b2)))
         {
             // The name uses b1 and b2 in call order, whereas 支合 names follow table order.
-            hits.Add(new RelationHit("冲", $"{b1}{b2}冲", Members, "対立・変動の作用"));
+            hits.Add(new RelationHit("冲", $"{b1}{b2}冲", members, "対立・変動の作用"));
         }
         var punishment = Punishments.FirstOrDefault(x => (x.A == b1 && x.B == b2) || (x.B == b1 && x.A == b2));
         if (punishment.A is not null)
         {
-            hits.Add(new RelationHit("刑", $"{b1}{b2}刑", Members, punishment.Name));
+            hits.Add(new RelationHit("刑", $"{b1}{b2}刑", members, punishment.Name));
         }
         else if (b1 == b2 && SelfPunishments.Contains(b1))
         {
-            hits.Add(new RelationHit("刑", $"{b1}{b1}自刑", Members, "自刑"));
+            hits.Add(new RelationHit("刑", $"{b1}{b1}自刑", members, "自刑"));
         }
         if (Harms.Any(x => (x.A == b1 && x.B == b2) || (x.B == b1 && x.A == b2)))
         {
-            hits.Add(new RelationHit("害", $"{b1}{b2}害", Members, "支合を妨げる作用"));
+            hits.Add(new RelationHit("害", $"{b1}{b2}害", members, "支合を妨げる作用"));
         }
         if (Destructions.Any(x => (x.A == b1 && x.B == b2) || (x.B == b1 && x.A == b2)))
         {
-            hits.Add(new RelationHit("破", $"{b1}{b2}破", Members, "形を崩す作用"));
+            hits.Add(new RelationHit("破", $"{b1}{b2}破", members, "形を崩す作用"));
         }
         foreach (var t in Trines)
         {
@@ -259,7 +259,7 @@ public static class StemBranchRelations
             // most one hit is added.
             if (b1 != b2 && t.Branches.Contains(b1) && t.Branches.Contains(b2) && (b1 == t.Center || b2 == t.Center))
             {
-                hits.Add(new RelationHit("三合", $"{b1}{b2}半会", Members, $"{t.Element}の半会"));
+                hits.Add(new RelationHit("三合", $"{b1}{b2}半会", members, $"{t.Element}の半会"));
             }
         }
     }

@@ -19,11 +19,11 @@ public static class StrengthEvidence
     /// 透干: 各柱の蔵干のそれぞれについて、命式の天干に現れているかを示す。
     /// </summary>
     public static IReadOnlyList<TransparencyRow> Transparency(
-        IReadOnlyList<(string Position, string Chart, string Branch)> pillars)
+        IReadOnlyList<(string Position, string Stem, string Branch)> pillars)
     {
         // The set is built from every pillar, including the one being checked, so a hidden stem
         // matching its own pillar's stem counts as shown; repeated stems collapse into one entry.
-        var chartStems = pillars.Select(p => p.Chart).ToHashSet(StringComparer.Ordinal);
+        var chartStems = pillars.Select(p => p.Stem).ToHashSet(StringComparer.Ordinal);
         var rows = new List<TransparencyRow>();
         foreach (var (position, _, branch) in pillars)
         {
@@ -46,12 +46,12 @@ public static class StrengthEvidence
     /// 判定式そのものではなく、一般ユーザー向けの表示用の存在判定。
     /// </summary>
     public static IReadOnlyList<RootRow> Roots(
-        IReadOnlyList<(string Position, string Chart, string Branch)> pillars)
+        IReadOnlyList<(string Position, string Stem, string Branch)> pillars)
     {
         var rows = new List<RootRow>();
-        foreach (var (position, chart, _) in pillars)
+        foreach (var (position, stem, _) in pillars)
         {
-            var baseElement = Sexagenary.StemElement(chart);
+            var baseElement = Sexagenary.StemElement(stem);
             var roots = new List<string>();
             // Every branch is scanned, the own pillar included; the same stem qualifies under any
             // kind, while a same-element stem qualifies only when its kind is "本気".
@@ -59,7 +59,7 @@ public static class StrengthEvidence
             {
                 foreach (var hidden in Sexagenary.HiddenStems(otherBranch))
                 {
-                    if (hidden.Stem == chart)
+                    if (hidden.Stem == stem)
                     {
                         roots.Add(otherBranch + "（" + hidden.Kind + hidden.Stem + "・同干）");
                     }
@@ -75,7 +75,7 @@ public static class StrengthEvidence
             var distinctRoots = roots.Distinct().ToList();
             rows.Add(new RootRow(
                 position,
-                chart,
+                stem,
                 distinctRoots.Count > 0 ? "通根" : "根なし",
                 distinctRoots.Count > 0
                     ? string.Join("、", distinctRoots)

@@ -68,14 +68,14 @@ public static class CompatibilityAnalyzer
 
         // This note is used by the love row only when there is no stem combo, and it is whatever
         // note the first collected relation carries.
-        var stemComboNote = relations[0].Note;
+        var dayStemNote = relations[0].Note;
         // Each row offsets the shared score before clamping. Continuing the 71 example with no
         // branch combo or harm, the rows are love 77, marriage 67, work 75, family 71 and money
         // 70, all graded おおむね良好.
         var scoreRows = new List<CompatibilityScoreRow>
         {
             new("恋愛", Clamp(score + (hasStemCombo ? 6 : 0)), Grade(Clamp(score + (hasStemCombo ? 6 : 0))),
-                hasStemCombo ? "日干干合があり強く引き合う相" : stemComboNote),
+                hasStemCombo ? "日干干合があり強く引き合う相" : dayStemNote),
             new("結婚", Clamp(score + (hasBranchCombo ? 4 : 0) - (hasClash ? 4 : 0)), Grade(Clamp(score + (hasBranchCombo ? 4 : 0) - (hasClash ? 4 : 0))),
                 hasClash ? "冲があるため生活リズムの調整が鍵" : "生活面の安定を作りやすい"),
             new("仕事", Clamp(score + (hasClash ? 4 : 0)), Grade(Clamp(score + (hasClash ? 4 : 0))),
@@ -87,13 +87,13 @@ public static class CompatibilityAnalyzer
         };
 
         var hasJointGroup = relations.Any(r => r.Members == "A・B合算" && r.Category is "三合" or "方合");
-        var hasPillarBranchCombo = relations.Any(r => r.Members == "日支" && r.Category is "支合" or "三合");
+        var hasDayBranchCombo = relations.Any(r => r.Members == "日支" && r.Category is "支合" or "三合");
         var hasYearBranchCombo = relations.Any(r => r.Members.Contains("年支", StringComparison.Ordinal)
                                                     && r.Category is "支合" or "三合");
-        // The summary's branch sentence depends on hasPillarBranchCombo, which is narrower than
+        // The summary's branch sentence depends on hasDayBranchCombo, which is narrower than
         // the hasBranchCombo used for scoring, so branch points can be scored without that
         // sentence appearing.
-        var summary = BuildSummary(a, b, hasStemCombo, hasPillarBranchCombo, hasClash, sameVoid, hasDestruction, hasJointGroup, hasYearBranchCombo);
+        var summary = BuildSummary(a, b, hasStemCombo, hasDayBranchCombo, hasClash, sameVoid, hasDestruction, hasJointGroup, hasYearBranchCombo);
 
         return new CompatibilityResult(
             a.Input.DisplayName,

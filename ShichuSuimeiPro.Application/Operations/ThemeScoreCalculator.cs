@@ -17,7 +17,7 @@ using ShichuSuimeiPro.Core.Domain;
 namespace ShichuSuimeiPro.Application.Operations;
 
 /// <summary>
-/// テーマ運（金運・健康・恋愛結婚・仕事転職）の年別判定と総合運の導出（SPEC-A07 §5.2.2 / SPEC-A08）。
+/// テーマ運（金運・健康・恋愛結婚・仕事転職）の年別判定と総合運の導出。
 ///
 /// 年運と、その年齢を含む大運から **通変星と十二運だけ** を参照する。
 /// 通変星の分類には <see cref="Sexagenary.TenGodGroup"/> を使う。
@@ -33,11 +33,11 @@ public static class ThemeScoreCalculator
     /// <summary>◎ ワクワク（まとまって強まる）。</summary>
     public const int LevelStrong = 2;
 
-    /// <summary>🔔 整える（ネガティブない兆しで負荷が重なる）— ネガ文言は使わず「整える」に置換（§5.2.2 5）。</summary>
+    /// <summary>🔔 整える（ネガティブない兆しで負荷が重なる）— ネガ文言は使わず「整える」に置換。</summary>
     public const int LevelAdjust = 3;
 
     /// <summary>
-    /// テーマ共通の免責文（SPEC-A07 §5.2.2 7）。
+    /// テーマ共通の免責文。
     /// </summary>
     public const string DisclaimerText = "流れの目安であり、出来事を断定するものではありません。";
 
@@ -430,7 +430,7 @@ public static class ThemeScoreCalculator
     }
 
     /// <summary>
-    /// テーマ単体画面用の命式プロファイル（注目ハイライト + 星の傾向・SPEC-A08 §5.4.2 4）。
+    /// テーマ単体画面用の命式プロファイル（注目ハイライト + 星の傾向）。
     /// 総合運は単体画面を持たないので対象外（ArgumentException）。
     /// </summary>
     public static ThemeProfile BuildProfile(ChartResult chart, ThemeKind theme)
@@ -485,6 +485,6 @@ public static class ThemeScoreCalculator
         return new ThemeProfile(phrase, texto);
     }
 
-    /// <summary>テーマ単体画面用プロフィール（SPEC-A08 §5.4.2 4）。</summary>
+    /// <summary>テーマ単体画面用プロフィール。</summary>
     public sealed record ThemeProfile(string HighlightText, string SummaryText);
 }

@@ -389,9 +389,9 @@ public static class ThemeScoreCalculator
         // Both-adjust has returned already, so the sum is at least -1. Example: A adjust (-1) and
         // B level 2 gives 1, so LevelRising; A adjust and B level 1 gives 0, so LevelNormal; one
         // side adjust with the other at 0 gives -1, so LevelAdjust.
-        var aAs = aAdjust ? -1 : a.Level;
-        var bAs = bAdjust ? -1 : b.Level;
-        var sum = aAs + bAs;
+        var aSigned = aAdjust ? -1 : a.Level;
+        var bSigned = bAdjust ? -1 : b.Level;
+        var sum = aSigned + bSigned;
         var mergedLevel = sum switch
         {
             -1 => LevelAdjust,
@@ -481,8 +481,8 @@ public static class ThemeScoreCalculator
         // The same phrase is both the highlight and the tail of the summary, so the summary always
         // ends with the highlight text.
         var phrase = tenGodPhrases.Count == 0 ? "命式の柱に該当する通変星は見当たりません。" : string.Join("・", tenGodPhrases);
-        var texto = $"{DisplayName(theme)}は{rule.BasisLabel}から読みます。命式では{phrase}";
-        return new ThemeProfile(phrase, texto);
+        var summaryText = $"{DisplayName(theme)}は{rule.BasisLabel}から読みます。命式では{phrase}";
+        return new ThemeProfile(phrase, summaryText);
     }
 
     /// <summary>テーマ単体画面用プロフィール。</summary>

@@ -1427,7 +1427,7 @@ public partial class App : System.Windows.Application
                     .OrderByDescending(n => n.SavedAt).FirstOrDefault();
 
             return PrepSheetContentBuilder.Build(engine, appointment, lookup, targetDate, latestSession, latestNote,
-                bypassDuplicateGuardForCliVerification: hasDuplicate);
+                hasDuplicateNames: hasDuplicate);
         }).ToList();
 
         var pdfExporter = provider.GetRequiredService<IPrepSheetPdfExporter>();

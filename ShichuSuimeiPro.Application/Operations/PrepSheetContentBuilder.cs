@@ -20,7 +20,7 @@ public static class PrepSheetContentBuilder
     public sealed record CustomerLookup(string CustomerId, string DisplayName, DateOnly BirthDate, TimeOnly? BirthTime, Gender Gender);
 
     /// <summary>
-    /// bypassDuplicateGuardForCliVerification: 同名の顧客が複数いた予約。止めずに注意書きを付けて載せる。
+    /// hasDuplicateNames: 同名の顧客が複数いた予約。止めずに注意書きを付けて載せる。
     /// </summary>
     public static PrepSheetEntry Build(
         IShichuCalculationEngine engine,
@@ -29,10 +29,10 @@ public static class PrepSheetContentBuilder
         DateOnly targetDate,
         ReadingSessionDto? latestSession,
         CockpitNoteEntry? latestNote,
-        bool bypassDuplicateGuardForCliVerification = false)
+        bool hasDuplicateNames = false)
     {
         var theme = string.IsNullOrWhiteSpace(appointment.Notes) ? appointment.Theme : $"{appointment.Theme}（{appointment.Notes}）";
-        var warning = bypassDuplicateGuardForCliVerification
+        var warning = hasDuplicateNames
             ? "同名の顧客が複数登録されています。生年月日で本人を確かめてください。"
             : customer is null ? "顧客台帳に登録がありません。命式は鑑定時に作成してください。" : null;
 

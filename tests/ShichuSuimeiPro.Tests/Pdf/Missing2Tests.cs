@@ -121,7 +121,7 @@ public sealed class Missing2Tests
             var lookup = single is null ? null : new PrepSheetContentBuilder.CustomerLookup(single.CustomerId, single.DisplayName, single.BirthDate, single.BirthTime, single.Gender);
             var session = single is null ? null : (await host.Get<ListReadingSessionsUseCase>().ExecuteAsync(single.CustomerId, 1)).FirstOrDefault();
             var note = single is null ? null : notes.Load(single.CustomerId).OrderByDescending(n => n.SavedAt).FirstOrDefault();
-            inputs.Add(PrepSheetContentBuilder.Build(CoreCharts.Engine, appointment, lookup, Day, session, note, bypassDuplicateGuardForCliVerification: matches.Count > 1));
+            inputs.Add(PrepSheetContentBuilder.Build(CoreCharts.Engine, appointment, lookup, Day, session, note, hasDuplicateNames: matches.Count > 1));
         }
 
         var result = new PrepSheetPdfExporter().Export(new PrepSheetPdfRequest(Day, inputs, Path.Combine(host.Root, "out")));

@@ -27,13 +27,12 @@ public static class SnsContentBuilder
     {
         Pillar day = ShichuCalculationEngine.DayPillar(date);
         string tws = Sexagenary.TwelveStage(day.Stem, day.Branch);
-        string hh = Sexagenary.MainHiddenStem(day.Branch);
-        string east = Sexagenary.TenGod(day.Stem, hh);
-        string label = Sexagenary.ApplyTenGodLabel(TenGodLabelMode.Standard, east);
+        string mainHiddenStem = Sexagenary.MainHiddenStem(day.Branch);
+        string tenGod = Sexagenary.TenGod(day.Stem, mainHiddenStem);
+        string label = Sexagenary.ApplyTenGodLabel(TenGodLabelMode.Standard, tenGod);
         string g = Sexagenary.TenGodGroup(label);
         string qi = $"{Sexagenary.StemElement(day.Stem)}の{Sexagenary.StemPolarity(day.Stem)}";
-        string keyTws = tws;
-        string stage = ReadingMaster.TwelveStage.GetValueOrDefault(keyTws, "");
+        string stage = ReadingMaster.TwelveStage.GetValueOrDefault(tws, "");
         // The palace-specific talent keyed by group and day pillar wins; the group-wide talent
         // applies only when it is missing, and an empty string when neither exists.
         string talent = ReadingMaster.TenGodAtPalace.GetValueOrDefault($"{g}|日柱") ?? ReadingMaster.GroupTalent.GetValueOrDefault(g, "");

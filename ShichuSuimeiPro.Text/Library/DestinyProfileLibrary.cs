@@ -562,7 +562,7 @@ public static class DestinyProfileLibrary
     private static readonly Dictionary<string, PremiumLibraryEntry> YojinElementTable = BuildYojinElementTable();
     /// <summary>
     /// Backs FindAvoidElement, AvoidElementEntries and the fourth group of Entries. It shares its
-    /// dictionary keys with the 474 table but holds different entries under them.
+    /// dictionary keys with YojinElementTable but holds different entries under them.
     /// </summary>
     private static readonly Dictionary<string, PremiumLibraryEntry> AvoidElementTable = BuildAvoidElementTable();
     /// <summary>

@@ -361,9 +361,9 @@ public sealed class SimplePdfReportExporter : IReadingReportExporter, IReadingRe
         // テーマ未指定または「総合」を含む場合は総合鑑定として全章を入れ、
         // 個別テーマでは一部の章を省く。
         var theme = request.Theme ?? "";
-        // isHoustic is true for a blank theme or a theme containing 総合. It adds the
+        // isHolistic is true for a blank theme or a theme containing 総合. It adds the
         // elemental-momentum chapter and makes the family and health chapter always present.
-        bool isHoustic = string.IsNullOrWhiteSpace(theme) || theme.Contains("総合");
+        bool isHolistic = string.IsNullOrWhiteSpace(theme) || theme.Contains("総合");
 
         // These four chapters, and every chapter added without a condition below, appear for every
         // theme.
@@ -377,7 +377,7 @@ public sealed class SimplePdfReportExporter : IReadingReportExporter, IReadingRe
             new("gogyou-shinjaku", c => PdfReportComponents.AddGroupTablePage(c, ctx, "五行と身強身弱", "五行バランスと命式の強弱",
                 lines, new[] { "五行", "判定" })),
         };
-        if (isHoustic)
+        if (isHolistic)
         {
             chapters.Add(new("gogyou-ikioi", c => PdfReportComponents.AddGroupTablePage(c, ctx, "五行の勢い・空亡・人生の四季", "旺相休囚死／空亡の応用／宮位による人生の四季",
                 lines, new[] { "五行の勢い", "空亡の応用", "人生の四季" })));
@@ -385,7 +385,7 @@ public sealed class SimplePdfReportExporter : IReadingReportExporter, IReadingRe
         chapters.Add(new("domain-reading", c => AddDomainReadingPage(c, request, ctx)));
         // Example: the theme 恋愛運 is not holistic, so gogyou-ikioi is skipped but rokushin is kept.
         // The theme 仕事運 skips both and yields 13 chapters instead of 15.
-        if (isHoustic || theme.Contains("恋愛") || theme.Contains("結婚") || theme.Contains("健康"))
+        if (isHolistic || theme.Contains("恋愛") || theme.Contains("結婚") || theme.Contains("健康"))
         {
             chapters.Add(new("rokushin", c => PdfReportComponents.AddGroupTablePage(c, ctx, "六親・性格・健康", "家族の縁／通変星バランス／五行と臓腑",
                 lines, new[] { "六親", "性格構造", "健康" })));

@@ -73,12 +73,12 @@ public sealed class KaiunTechoPdfExporter : IKaiunTechoPdfExporter
 
         // ctx is built once and shared by every page builder, so all pages get the same palette,
         // footer, trial marking and font. A null Profile falls back to the default branding.
-        var designThemeId = ShichuPremiumDesignThemes.Resolve(request.DesignThemeId);
+        var designTheme = ShichuPremiumDesignThemes.Resolve(request.DesignThemeId);
         var ctx = new PdfReportContext(
             request.Profile ?? ShichuBranding.DefaultProfile,
             request.IsTrial,
             FontName,
-            designThemeId,
+            designTheme,
             TrialBadgeLabel: "体験版　SAMPLE",
             TrialSubtitlePrefix: "【体験版・SAMPLE】 ");
 

@@ -13,7 +13,7 @@ namespace ShichuSuimeiPro.Tests.Pdf;
 /// App.ConfigureServices and its CLI handlers (007) do, from a chart the engine computed; the text
 /// is read back with pdftotext.
 /// </summary>
-public class Missing1Tests
+public class CalendarAndThemePdfTests
 {
     private static readonly ChartResult Chart = AppServices.Chart(AppServices.Hanako, 2026);
 

@@ -17,8 +17,8 @@ using ShichuSuimeiPro.Tests.FortuneKit;
 
 namespace ShichuSuimeiPro.Tests.Pdf;
 
-/// <summary>Issue 8: mail reading pack, follow-up letter, prep sheet, text/RTF report and ICS export.</summary>
-public sealed class Missing2Tests
+/// <summary>Mail reading pack, follow-up letter, prep sheet, text/RTF report and ICS export.</summary>
+public sealed class PracticeExportTests
 {
     private static readonly DateOnly Day = new(2026, 3, 10);
 

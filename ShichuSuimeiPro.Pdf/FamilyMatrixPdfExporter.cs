@@ -67,9 +67,9 @@ public sealed class FamilyMatrixPdfExporter : IFamilyMatrixPdfExporter
         var memberCount = request.Members.Count;
         // The range is inclusive, so two or seven members throw. The matrix, member table and
         // calendar therefore always have three to six rows.
-        if (memberCount is < 3 or > 6)
+        if (memberCount is < FamilyMatrixLimits.MinMembers or > FamilyMatrixLimits.MaxMembers)
             throw new ArgumentOutOfRangeException(nameof(request),
-                $"家族相性マトリクスは{3}〜{6}名に対応しています（{request.Members.Count}名が指定されました）。");
+                $"家族相性マトリクスは{FamilyMatrixLimits.MinMembers}〜{FamilyMatrixLimits.MaxMembers}名に対応しています（{request.Members.Count}名が指定されました）。");
 
         // This creates the folder if it is missing and does nothing if it already exists, so
         // GeneratePdf below can always write into it.

@@ -9,7 +9,7 @@ namespace ShichuSuimeiPro.Pdf;
 
 /// <summary>
 /// プレミアム版限定の <see cref="ReportDesignTheme"/> プリセット。
-/// 無料版には同梱しない（§4.6 ロックアウト原則）。
+/// 無料版には同梱しない（ロックアウト原則）。
 /// </summary>
 public static class ShichuPremiumDesignThemes
 {

@@ -306,7 +306,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         Learning = new LearningViewModel();
 
         NavItems = [];
-        NavItems.CollectionChanged += OnPdfReportCollectionChanged;
+        NavItems.CollectionChanged += OnNavItemsChanged;
         Customers = [];
         RuleSets = [];
         QualityWarnings = [];
@@ -404,7 +404,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             _ => "四柱推命プロ鑑定ソフト",
         };
 
-    /// <summary>ブランドロゴ下のエディション表示（成功条件 4）。</summary>
+    /// <summary>ブランドロゴ下のエディション表示。</summary>
     public string EditionTagline => IsTrial ? "Trial Edition" : AppEdition.Kind switch
     {
         FortuneEditionKind.Premium => "Professional Premium Edition",
@@ -419,7 +419,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     /// <summary>プロ限定タブの表示可否。</summary>
     public bool IsProEdition => AppEdition.IsProLevel;
 
-    /// <summary>プレミアム限定配色テーマを末尾に加えたPDFデザインテーマ一覧（成功条件 4）。</summary>
+    /// <summary>プレミアム限定配色テーマを末尾に加えたPDFデザインテーマ一覧。</summary>
     public IReadOnlyList<ReportDesignThemeInfo> PdfDesignThemeOptions =>
         AppEdition.IsPremium
             ? [.. DesignThemeOptions,
@@ -450,7 +450,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
     public ObservableCollection<RuleSetViewItem> RuleSets { get; }
     public ObservableCollection<string> QualityWarnings { get; }
 
-    /// <summary>流派比較ビューの表示用データ。標準として計算し、差分のある独自設定だけ併記する（占術認証P0-7）。</summary>
+    /// <summary>流派比較ビューの表示用データ。標準として計算し、差分のある独自設定だけ併記する。</summary>
     public ObservableCollection<RuleSetComparisonRowDto> RuleSetComparisonRows { get; }
 
     /// <summary>製品版のナビ項目。</summary>

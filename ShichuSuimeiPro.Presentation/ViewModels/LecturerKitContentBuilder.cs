@@ -110,7 +110,7 @@ public static class LecturerKitContentBuilder
 
         int totalCount = cells.Count;
         // The masked count comes from each field's IsMasked flag, not from the level itself.
-        int maskedCount = cells.Count(by => by.IsMasked);
+        int maskedCount = cells.Count(c => c.IsMasked);
 
         var hint = LearningContentBuilder.BuildSteps(chart);
         var fullQuiz = LearningContentBuilder.BuildQuiz(chart);
@@ -165,8 +165,8 @@ public static class LecturerKitContentBuilder
     /// Null optional fields never reach MapField, because ToPdfRequest checks them first and passes
     /// null through.
     /// </summary>
-    private static LecturerKitFieldDto MapField(LecturerKitField by) => new(by.Label, by.Answer, by.IsMasked);
-    private static LecturerKitHintDto MapHint(LearningStep ch) => new(ch.No, ch.Title, ch.Formula, ch.Explanation);
+    private static LecturerKitFieldDto MapField(LecturerKitField field) => new(field.Label, field.Answer, field.IsMasked);
+    private static LecturerKitHintDto MapHint(LearningStep step) => new(step.No, step.Title, step.Formula, step.Explanation);
     /// <summary>
     /// Choices are rebuilt as new DTOs in the same order, each keeping its label, text and
     /// correctness flag.

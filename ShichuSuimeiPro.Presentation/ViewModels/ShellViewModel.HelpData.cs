@@ -1,7 +1,7 @@
 /*
  * Keeps the shell screen's fixed help data: a table pairing keyword sets with canned answers and a
  * list of glossary terms. It also switches to a theme's detail screen for a chosen year, and
- * re-raises the ShowPdfReport notification when the PDF report collection changes. The records
+ * re-raises the ShowPdfReport notification when the navigation items change. The records
  * below carry display rows for a calendar day, one chart bar and a highlight card.
  */
 using ShichuSuimeiPro.Presentation.Navigation;
@@ -67,10 +67,10 @@ public partial class ShellViewModel : FortuneKit.Presentation.ViewModels.Fortune
     }
 
     /// <summary>
-    /// Any change to the PDF report collection (add, remove, reset) re-raises the notification for
+    /// Any change to the navigation items (add, remove, reset) re-raises the notification for
     /// ShowPdfReport, so bindings re-read it; the sender and event details are ignored.
     /// </summary>
-    private void OnPdfReportCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => OnPropertyChanged(nameof(ShowPdfReport));
+    private void OnNavItemsChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => OnPropertyChanged(nameof(ShowPdfReport));
 }
 
 /// <summary>万年暦カレンダーの1日分の行。</summary>

@@ -57,7 +57,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             var group = Sexagenary.TenGodGroup(cycle.StemTenGod);
             var element = Sexagenary.StemElement(cycle.Pillar.Stem);
             // The void flag picks both the label and the sentence of the 大運期空亡 row below.
-            var void_ = Sexagenary.IsVoidBranch(chart.VoidBranches, cycle.Pillar.Branch);
+            var isVoid = Sexagenary.IsVoidBranch(chart.VoidBranches, cycle.Pillar.Branch);
 
             lines.Add(new ReadingLineDto("大運総覧", range,
                 $"{cycle.StartYear}年　{cycle.Pillar.Kanji}", $"{cycle.StemTenGod}・{cycle.TwelveStage}"));
@@ -86,8 +86,8 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             }
 
             lines.Add(new ReadingLineDto("大運期空亡", range,
-                void_ ? voidLabel : "該当なし",
-                void_
+                isVoid ? voidLabel : "該当なし",
+                isVoid
                     ? $"この期の{cycle.Pillar.Branch}は生年月日から算出した{voidLabel}にあたるため、新規の拡大よりも基盤の整理・見直しに向く10年です。"
                     : $"この期の{cycle.Pillar.Branch}は{voidLabel}に該当しません。"));
 

@@ -175,12 +175,12 @@ public partial class ShellViewModel : FortuneShellViewModelBase
         // Group selection is read before RebuildGroupMembers runs, because the rebuild works from
         // Customers after the removal, and the deleted member and its selection would no longer be
         // there.
-        var targetAInGroup = GroupMembers.Any(m => m.IsSelected && string.Equals(m.Customer.CustomerId, target.CustomerId, StringComparison.Ordinal));
+        var targetSelectedInGroup = GroupMembers.Any(m => m.IsSelected && string.Equals(m.Customer.CustomerId, target.CustomerId, StringComparison.Ordinal));
         Customers.Remove(target);
         RebuildGroupMembers();
         // Group results are cleared only when the deleted customer was a selected member. Results
         // between other members stay on screen.
-        if (targetAInGroup)
+        if (targetSelectedInGroup)
         {
             GroupPairs.Clear();
             OnPropertyChanged(nameof(GroupEdges));

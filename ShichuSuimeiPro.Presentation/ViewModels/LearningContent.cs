@@ -104,7 +104,7 @@ public static class LearningContentBuilder
         var m = chart.MonthPillar;
         var d = chart.DayPillar;
         var h = chart.HourPillar;
-        var steps = new List<LearningStep>
+        return new List<LearningStep>
         {
             new("1", "年柱を出す",
                 $"年の干支番号 = (西暦 − 3) を60で割った余り → {y.Pillar.Index}番 = {y.Pillar.Kanji}",
@@ -139,7 +139,6 @@ public static class LearningContentBuilder
                 $"格局 {chart.Structure.Name}／用神 {chart.Yojin.PrimaryElement}（喜神 {chart.Yojin.FavorableElement}・忌神 {chart.Yojin.UnfavorableElement}）",
                 chart.Yojin.Detail),
         };
-        return steps;
     }
 
     public static IReadOnlyList<QuizItem> BuildQuiz(ChartResult chart, int variant = 0)

@@ -189,7 +189,7 @@ namespace ShichuSuimeiPro.Presentation.ViewModels;
             var brand = string.IsNullOrWhiteSpace(BrandName) ? "四柱推命 鑑定" : BrandName;
             // The practitioner name and contact each add a line only when non-blank, so an empty
             // signature leaves no stray blank lines.
-            var draft =
+            MailDraftText =
                 $"{name} 様\n\n" +
                 $"この度は{brand}をご利用いただきありがとうございます。\n" +
                 $"ご依頼の鑑定（テーマ: {ReadingTheme}）の結果をお送りします。\n\n" +
@@ -200,7 +200,6 @@ namespace ShichuSuimeiPro.Presentation.ViewModels;
                 $"詳しい鑑定書（PDF）を添付しております。ご不明点はお気軽にご返信ください。\n\n" +
                 $"{(string.IsNullOrWhiteSpace(PractitionerName) ? "" : PractitionerName + "\n")}" +
                 $"{(string.IsNullOrWhiteSpace(PractitionerContact) ? "" : PractitionerContact + "\n")}";
-            MailDraftText = draft;
             StatusMessage = "鑑定書メールの下書きを生成しました（本文をコピーしてご利用ください）。";
         }
         /// <summary>

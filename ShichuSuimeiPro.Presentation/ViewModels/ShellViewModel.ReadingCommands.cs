@@ -318,8 +318,7 @@ public partial class ShellViewModel : FortuneShellViewModelBase
             StatusMessage = error;
             return false;
         }
-        var ptSelectedFromPicker = SelectedCompatibilityCustomerB;
-        var customerB = ptSelectedFromPicker ?? Customers.FirstOrDefault(c => c.CustomerId != SelectedCustomer?.CustomerId);
+        var customerB = SelectedCompatibilityCustomerB ?? Customers.FirstOrDefault(c => c.CustomerId != SelectedCustomer?.CustomerId);
         if (customerB is null)
         {
             StatusMessage = "相性鑑定の相手が選択されていません。";

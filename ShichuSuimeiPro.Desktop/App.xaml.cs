@@ -635,7 +635,7 @@ public partial class App : System.Windows.Application
         }
 
         // 画面ごとに、撮影前に必要な計算を済ませておく。
-        var episodeTab = screen.Equals("takujitsu", StringComparison.OrdinalIgnoreCase);
+        var takujitsuTab = screen.Equals("takujitsu", StringComparison.OrdinalIgnoreCase);
         var groupTab = screen.Equals("group", StringComparison.OrdinalIgnoreCase);
         var compatibilityTab = screen.Equals("compatibility", StringComparison.OrdinalIgnoreCase)
             || screen.Equals("lifemap", StringComparison.OrdinalIgnoreCase)
@@ -672,21 +672,21 @@ public partial class App : System.Windows.Application
             shell.MailReadingPack.GenerateDraftCommand.Execute(null);
         }
 
-        if (!string.IsNullOrWhiteSpace(selectedYearText) && int.TryParse(selectedYearText, out var theyear))
+        if (!string.IsNullOrWhiteSpace(selectedYearText) && int.TryParse(selectedYearText, out var selectedYear))
         {
             switch (screen.Trim().ToLowerInvariant())
             {
                 case "wealth" or "theme-wealth":
-                    shell.ThemeWealth.ApplySelectedYear(theyear);
+                    shell.ThemeWealth.ApplySelectedYear(selectedYear);
                     break;
                 case "health" or "theme-health":
-                    shell.ThemeHealth.ApplySelectedYear(theyear);
+                    shell.ThemeHealth.ApplySelectedYear(selectedYear);
                     break;
                 case "relationship" or "theme-relationship":
-                    shell.ThemeRelationship.ApplySelectedYear(theyear);
+                    shell.ThemeRelationship.ApplySelectedYear(selectedYear);
                     break;
                 case "career" or "theme-career":
-                    shell.ThemeCareer.ApplySelectedYear(theyear);
+                    shell.ThemeCareer.ApplySelectedYear(selectedYear);
                     break;
             }
         }
@@ -713,13 +713,13 @@ public partial class App : System.Windows.Application
             }
         }
 
-        var shellTab = episodeTab ? "practice" : groupTab ? "compatibility" : toolsTab ? "practice" : screen;
+        var shellTab = takujitsuTab ? "practice" : groupTab ? "compatibility" : toolsTab ? "practice" : screen;
         ApplyScreen(shell, shellTab, unlockForVerification: true);
         var window = provider.GetRequiredService<MainWindow>();
-        window.RequestPracticeTab(episodeTab ? 1 : toolsTab ? 2 : 0);
+        window.RequestPracticeTab(takujitsuTab ? 1 : toolsTab ? 2 : 0);
         window.RequestCompatibilityTab(groupTab ? 1 : 0);
         var renderHeight = double.TryParse(
-            TryGetArgValue(Environment.GetCommandLineArgs(), "--render-height"), out var howmuch) ? howmuch : 920;
+            TryGetArgValue(Environment.GetCommandLineArgs(), "--render-height"), out var parsedHeight) ? parsedHeight : 920;
 
         // --calendar-month 指定時は、切替前の画面を _before.png に書き出してから対象月へ切り替える。
         var calendarMonth = TryGetArgValue(Environment.GetCommandLineArgs(), "--calendar-month");
@@ -788,13 +788,13 @@ public partial class App : System.Windows.Application
                 new TimeOnly(14, 0),
                 FortuneKit.Domain.Gender.Female),
                 ruleSet.Profile);
-            var resultC = CompatibilityAnalyzer.Analyze(chart, chartB);
+            var compatibilityResult = CompatibilityAnalyzer.Analyze(chart, chartB);
             var compatGenerator = provider.GetRequiredService<ICompatibilityReadingTextGenerator>();
 
             subjectName = "サンプル 太郎様＆サンプル 花子様";
             title = "相性鑑定";
-            sections = compatGenerator.Generate(chart, chartB, resultC);
-            lines = ShellViewModel.BuildCompatibilityReportLines(chart, chartB, resultC);
+            sections = compatGenerator.Generate(chart, chartB, compatibilityResult);
+            lines = ShellViewModel.BuildCompatibilityReportLines(chart, chartB, compatibilityResult);
         }
         else
         {
@@ -809,8 +809,8 @@ public partial class App : System.Windows.Application
 
             if (kind == ReportExportKind.Lifetime)
             {
-                var engineL = provider.GetRequiredService<ShichuSuimeiPro.Core.Services.IShichuCalculationEngine>();
-                lines = lines.Concat(ShellViewModel.BuildLifetimeReportLines(chart, engineL)).ToList();
+                var engine = provider.GetRequiredService<ShichuSuimeiPro.Core.Services.IShichuCalculationEngine>();
+                lines = lines.Concat(ShellViewModel.BuildLifetimeReportLines(chart, engine)).ToList();
             }
 
             // 命式盤のSVGを添える
@@ -1860,12 +1860,12 @@ public partial class App : System.Windows.Application
         var exporter = provider.GetRequiredService<IThemeDetailPdfExporter>();
         var profile = provider.GetRequiredService<IPractitionerProfileStore>().Load();
         var fromYear = chart.AnnualBaseYear;
-        var years0 = Enumerable.Range(fromYear, years).ToList();
+        var yearsList = Enumerable.Range(fromYear, years).ToList();
         var result = exporter.Export(new ThemeDetailPdfRequest(
             chart.Input.DisplayName,
             chart,
             theme.Value,
-            years0,
+            yearsList,
             directory,
             profile,
             false,

@@ -496,21 +496,12 @@ public partial class App : System.Windows.Application
         services.AddSingleton<LlamaServerHost>(_ => new LlamaServerHost(ShichuAppPlatform.LocalAi));
         services.AddSingleton<ILocalTextPolisher>(sp => new LlamaServerTextPolisher(
             sp.GetRequiredService<LlamaServerHost>(),
-            systemPrompt:
-                "あなたは四柱推命の鑑定文を整える日本語の編集者です。" +
-                    "渡された鑑定文を、意味・事実・占いの判断を一切変えずに、より自然で読みやすい敬体の日本語へ整えてください。" +
-                    "食神・傷官・印綬・十二運・長生・空亡などの占い専門用語は意味を解釈し直さず、そのままの表記で残すこと。" +
-                    "新しい主張・断定・運勢の予言・誇張は決して追加しないこと。" +
-                    "同じ内容を繰り返さないこと。" +
-                    "セクション見出し【...】と文章の構成はそのまま保つこと。" +
-                    "出力は整えた鑑定文の本文のみとし、説明や前置き・箇条書き化は行わないこと。",
-            fallback: new OfflineTextPolisher(
-                "本鑑定は四柱推命上の傾向整理としてお読みください。")));
+            systemPrompt: ShichuAppPlatform.PolisherSystemPrompt,
+            fallback: new OfflineTextPolisher(ShichuAppPlatform.OfflinePolisherTrailer)));
         services.AddSingleton<ILocalAiChat>(
             sp => new LocalAiChatService(
                 sp.GetRequiredService<LlamaServerHost>(),
-                "このPCでは軽量AIが利用できないため、AIによる回答はできません。" +
-                    "操作方法は「お読みください」ガイド、占いの用語は「流派・マスタ」→「用語辞典」をご覧ください。"));
+                ShichuAppPlatform.ChatUnavailableGuidance));
         services.AddTransient<AskAiAssistantUseCase>();
         services.AddSingleton<OfflineSocialPostComposer>();
         // SNS投稿文の生成。軽量AIの応答が得られない時はオフラインの定型文面を使う。
@@ -626,8 +617,7 @@ public partial class App : System.Windows.Application
                 "lifetime" or "life" or "一生" => ThemeLifeMapRangeMode.Lifetime,
                 _ => ThemeLifeMapRangeMode.TenYears,
             };
-            var lifeMapOption = shell.ThemeLifeMap.RangeOptions.First(o => o.Mode == mode);
-            shell.ThemeLifeMap.SelectedRangeOption = lifeMapOption;
+            shell.ThemeLifeMap.SelectedRangeOption = shell.ThemeLifeMap.RangeOptions.First(o => o.Mode == mode);
             shell.ThemeWealth.SelectedRangeOption = shell.ThemeWealth.RangeOptions.First(o => o.Mode == mode);
             shell.ThemeHealth.SelectedRangeOption = shell.ThemeHealth.RangeOptions.First(o => o.Mode == mode);
             shell.ThemeRelationship.SelectedRangeOption = shell.ThemeRelationship.RangeOptions.First(o => o.Mode == mode);
@@ -1121,15 +1111,15 @@ public partial class App : System.Windows.Application
         var directory = Path.GetFullPath(outputDirectory);
         Directory.CreateDirectory(directory);
 
-        var requestedCount = int.TryParse(countText, out var countValue) ? Math.Clamp(countValue, 3, 6) : 6;
+        var requestedCount = int.TryParse(countText, out var countValue) ? Math.Clamp(countValue, FamilyMatrixLimits.MinMembers, FamilyMatrixLimits.MaxMembers) : FamilyMatrixLimits.MaxMembers;
 
         var customers = provider.GetRequiredService<SearchCustomersUseCase>()
             .ExecuteAsync(new CustomerSearchQuery("", 100, 0)).GetAwaiter().GetResult()
             .Take(requestedCount).ToList();
-        if (customers.Count < 3)
+        if (customers.Count < FamilyMatrixLimits.MinMembers)
         {
             Console.Error.WriteLine(
-                $"家族相性マトリクスPDFには顧客が最低{3}名必要です（顧客DBには現在{customers.Count}名しか登録されていません）。");
+                $"家族相性マトリクスPDFには顧客が最低{FamilyMatrixLimits.MinMembers}名必要です（顧客DBには現在{customers.Count}名しか登録されていません）。");
             return;
         }
 
@@ -1558,9 +1548,9 @@ public partial class App : System.Windows.Application
 
         SnsCardTemplateKind templateKind = (templateText ?? "1").Trim() switch
         {
-            "2" => SnsCardTemplateKind.TwoLayer,
-            "3" => SnsCardTemplateKind.ThreeLayer,
-            _ => SnsCardTemplateKind.OneHour
+            "2" => SnsCardTemplateKind.TodayBorn,
+            "3" => SnsCardTemplateKind.WeekCalendar,
+            _ => SnsCardTemplateKind.TodayKanji
         };
         SnsCardSizeKind size = (sizeText ?? "square").Trim().ToLowerInvariant() switch
         {

@@ -161,11 +161,11 @@ public sealed class LifeChart : Control
         }
 
         // 現在位置のマーカー
-        var lastBirthYear = vm.LastChart!.AnnualBaseYear - vm.LastChart.Input.BirthDate.Year;
+        var currentAge = vm.LastChart!.AnnualBaseYear - vm.LastChart.Input.BirthDate.Year;
         // The marker is drawn only when that age lies on the plotted axis.
-        if (lastBirthYear >= minAge && lastBirthYear <= maxAge)
+        if (currentAge >= minAge && currentAge <= maxAge)
         {
-            var x = XAge(lastBirthYear);
+            var x = XAge(currentAge);
             _canvas.Children.Add(new Line
             {
                 X1 = x, Y1 = 16, X2 = x, Y2 = 16 + plotH,

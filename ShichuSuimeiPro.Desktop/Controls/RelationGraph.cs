@@ -69,16 +69,16 @@ public sealed class RelationGraph : Control
         // 180, 300 and 420.
         var slotWidth = width / 4;
 
-        var x = new System.Collections.Generic.Dictionary<string, Point>();
+        var positions = new System.Collections.Generic.Dictionary<string, Point>();
         for (int i = 0; i < 4; i++)
         {
-            x[Order[i]] = new Point((slotWidth * i) + (slotWidth / 2), baseY);
+            positions[Order[i]] = new Point((slotWidth * i) + (slotWidth / 2), baseY);
         }
 
         // エッジ
         foreach (var edge in vm.Presenter.RelationEdges)
         {
-            if (!x.TryGetValue(edge.From, out var fromPoint) || !x.TryGetValue(edge.To, out var toPoint)) continue;
+            if (!positions.TryGetValue(edge.From, out var fromPoint) || !positions.TryGetValue(edge.To, out var toPoint)) continue;
             var brush = ChartColors.Relation(edge.Category);
             var distance = Math.Abs(IndexOf(edge.From) - IndexOf(edge.To));
             // Pillars farther apart get taller arcs: adjacent pillars raise the control point 68
@@ -123,7 +123,7 @@ public sealed class RelationGraph : Control
         // ノード
         for (int i = 0; i < 4; i++)
         {
-            var point = x[Order[i]];
+            var point = positions[Order[i]];
             // Reads labels by slot index, so PillarLabels is taken to follow Order; a missing
             // entry shows a dash.
             var node = new Border

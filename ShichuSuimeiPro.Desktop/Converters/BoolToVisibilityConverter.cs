@@ -12,6 +12,7 @@ using System;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
+using ShichuSuimeiPro.Application.Operations;
 
 namespace ShichuSuimeiPro.Desktop.Converters;
 
@@ -69,9 +70,9 @@ public sealed class ThemeLevelToBrushConverter : IValueConverter
         => value is int level
             ? level switch
             {
-                1 => (object)Rising,
-                2 => (object)Strong,
-                3 => (object)Adjust,
+                ThemeScoreCalculator.LevelRising => Rising,
+                ThemeScoreCalculator.LevelStrong => Strong,
+                ThemeScoreCalculator.LevelAdjust => Adjust,
                 _ => Normal,
             }
             : Normal;

@@ -66,11 +66,11 @@ internal static class ShichuAppPlatform
         // random key is used.
         var effectiveKey = !string.IsNullOrWhiteSpace(envKey)
             ? envKey.Trim()
-            : DeriveLocalDevelopmentKey();
+            : GetOrCreateLocalDatabaseKey();
         return new SqliteDataOptions(dbPath, effectiveKey);
     }
 
-    private static string DeriveLocalDevelopmentKey()
+    private static string GetOrCreateLocalDatabaseKey()
     {
         // 32 random bytes as 64 hex characters, made on first use and kept in db.key under the
         // profile's folder (readable by the user only), so the same user on the same machine always
